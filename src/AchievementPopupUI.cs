@@ -31,7 +31,7 @@ public class AchievementPopupUI : MonoBehaviour, IAchievementHandler
         title.text = achievement.Title;
 
         // The popup sound plays at any level except Off, unlike button sounds, which need Full.
-        if (_settings.Sound != SoundLevel.Off) {
+        if (_settings.Sound != SoundLevel.None) {
             _source.Play();
         }
     }

@@ -381,3 +381,43 @@ public class AchievementConfig : MonoBehaviour
 {
     public AchievementDefinition[] achievements;
 }
+
+public enum AccountType
+{
+    Local,
+    PlayStore,
+    GameCenter
+}
+
+public enum AchievementType
+{
+    ThatsNuts,
+    Score100,
+    Score200,
+    Score500,
+    Slinger,
+    Nutty,
+    SharpShooter,
+    AntiAir,
+    HotPotato,
+    BigBoom,
+    ChickenSandwich,
+    Sluggish,
+    Overkill,
+    Robust,
+    Timelord,
+    Stylist
+}
+
+[Serializable]
+public class AchievementDefinition
+{
+    public string title;
+    public string description;
+    public Sprite imageComplete;
+    public Sprite imageIncomplete;
+    public Color color;
+    public string android;
+    public string ios;
+    public int increments;
+}

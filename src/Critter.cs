@@ -196,7 +196,7 @@ public class Critter : MonoBehaviour
             }
 
             // On mobile at low render quality, death particles are skipped to save cost.
-            if (!Platform.IsMobilePlatform() || _settings.RenderQuality != RenderQuality.Low)
+            if (!Platform.IsMobilePlatform() || _settings.RenderQuality != QualityLevel.Low)
             {
                 deathParticles.Play();
             }
@@ -204,7 +204,7 @@ public class Critter : MonoBehaviour
 
         SoundLevel sound = _settings.Sound;
 
-        if (play_sound && sound != SoundLevel.Off)
+        if (play_sound && sound != SoundLevel.None)
         {
             if (sound == SoundLevel.Minimal)
             {
@@ -293,7 +293,7 @@ public class Critter : MonoBehaviour
 
     private void Update()
     {
-        if (_world == null || _world.State != WorldState.Running)
+        if (_world == null || _world.State != WorldState.Playing)
         {
             if (_animator != null)
             {
@@ -577,4 +577,14 @@ public class Critter : MonoBehaviour
         _pooled = false;
         _checkSandwich = true;
     }
+}
+
+public enum CritterState
+{
+    Walking,
+    WalkingDitching,
+    Falling,
+    Rolling,
+    Flying,
+    Dying
 }

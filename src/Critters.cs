@@ -376,7 +376,7 @@ public class Critters : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if (_world == null || _world.State != WorldState.Running || _world.type == WorldType.Tutorial)
+        if (_world == null || _world.State != WorldState.Playing || _world.type == WorldType.Tutorial)
         {
             return;
         }
@@ -478,4 +478,10 @@ public class Critters : MonoBehaviour
 
         _numActive = 0; // don't call Reset in Awake so we don't randomize the world on startup
     }
+}
+
+public struct ActiveCritter
+{
+    public Critter critter;
+    public int prefabIndex;
 }

@@ -110,7 +110,7 @@ public class Flier : MonoBehaviour {
 
         SoundLevel sound = _settings.Sound;
 
-        if(play_sound && (sound != SoundLevel.Off)) {
+        if(play_sound && (sound != SoundLevel.None)) {
             if(sound == SoundLevel.Minimal) {
                 AudioClip sound_death = deathMinimal[Random.Range(0, deathMinimal.Length)];
                 _audioSource.PlayOneShot(sound_death, 0.35f);
@@ -172,7 +172,7 @@ public class Flier : MonoBehaviour {
     private void Update() {
         // Freezing the animator keeps creatures still while the game is not in play. Outside Play
         // the dying timeout also stops advancing.
-        if((_world == null) || (_world.State != GameState.Play)) {
+        if((_world == null) || (_world.State != WorldState.Playing)) {
             _animator.speed = 0;
             return;
         }

@@ -630,3 +630,18 @@ public class GameUI : MonoBehaviour
     _clock = false;
   }
 }
+
+public enum GameUIComponent
+{
+  Scoreboard,
+  Lives,
+  Nuts,
+  All
+}
+
+[System.Serializable]
+public struct PulseFrame
+{
+  public float scale;
+  public float time;
+}

@@ -183,3 +183,8 @@ public class Grass : MonoBehaviour {
         _settings = Settings.Instance;
     }
 }
+
+public enum FoliageType {
+	Grass,
+	Flower
+}

@@ -117,7 +117,7 @@ public class Jumper : MonoBehaviour {
 
         SoundLevel sound = _settings.Sound;
 
-        if(play_sound && (sound != SoundLevel.Off)) {
+        if(play_sound && (sound != SoundLevel.None)) {
             if(sound == SoundLevel.Minimal) {
                 AudioClip sound_death = deathMinimal[Random.Range(0, deathMinimal.Length)];
                 _audioSource.PlayOneShot(sound_death, 0.35f);
@@ -179,7 +179,7 @@ public class Jumper : MonoBehaviour {
     }
 
     private void Update() {
-        if((_world == null) || (_world.State != GameState.Play)) {
+        if((_world == null) || (_world.State != WorldState.Playing)) {
             _animator.speed = 0;
             return;
         }

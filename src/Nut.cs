@@ -102,7 +102,7 @@ public class Nut : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if (_world == null || _world.State != WorldState.Active) {
+        if (_world == null || _world.State != WorldState.Playing) {
             return;
         }
         if (_state == NutState.Dynamic) {
@@ -199,7 +199,7 @@ public class Nut : MonoBehaviour
             }
             // The bounce sound is skipped on the last bounce because the end clip plays instead.
             _bounces += 1;
-            if (_settings.Sound != Sound.Disabled && bounceClip != null && _bounces < maxBounces) {
+            if (_settings.Sound != SoundLevel.None && bounceClip != null && _bounces < maxBounces) {
                 _source.PlayOneShot(bounceClip, 0.85f);
             }
         }
@@ -253,7 +253,7 @@ public class Nut : MonoBehaviour
                 nutParticles.Play();
                 nutParticles.transform.up = Vector3.up;
             }
-            if (_settings.Sound != Sound.Disabled && endClip != null) {
+            if (_settings.Sound != SoundLevel.None && endClip != null) {
                 _source.PlayOneShot(endClip, 0.85f);
             }
             _state = NutState.Expiring;
@@ -336,4 +336,19 @@ public class Nut : MonoBehaviour
         _angular = new float[nutFragments.Length];
         _state = NutState.Static;
     }
+}
+
+public enum NutType
+{
+    Acorn,
+    Walnut,
+    Coconut,
+    Pistachio
+}
+
+public enum NutState
+{
+    Static,
+    Dynamic,
+    Expiring
 }

@@ -208,3 +208,12 @@ public class NutopediaUI : MonoBehaviour
         SetEntry(nuts[0], false);
     }
 }
+
+[System.Serializable]
+public class NutopediaEntry
+{
+    public string name;
+    public string description;
+    public Sprite image;
+    public Sprite preview;
+}

@@ -60,7 +60,7 @@ public class Obstacle : MonoBehaviour
 
     private void Update()
     {
-        if (_world == null || _world.State != WorldState.Active) {
+        if (_world == null || _world.State != WorldState.Playing) {
             return;
         }
         _duration -= Time.deltaTime;
@@ -98,4 +98,11 @@ public class Obstacle : MonoBehaviour
         _scale = Vector3.one;
         _time = 0.0f;
     }
+}
+
+public enum ObstacleType
+{
+    Puddle,
+    Wall,
+    Count
 }

@@ -205,3 +205,18 @@ public class Obstacles : MonoBehaviour
         _obstacles = new ActiveObstacle[64];
     }
 }
+
+[System.Serializable]
+public class ObstacleDefinition
+{
+    public GameObject prefab;
+    public Vector2Int thickness;
+    public float depth;
+    public float duration;
+}
+
+public struct ActiveObstacle
+{
+    public Obstacle obstacle;
+    public int origin;
+}

@@ -443,3 +443,20 @@ public class Platform
     static TimeSpan _TimeDelta;
     static bool _HasTimeDelta;
 }
+
+public enum AuthenticationResult
+{
+    Complete,
+    Name,
+    ScoreSharing
+}
+
+public interface IAuthenticationHandler
+{
+    void AuthenticationCompleted(Account account);
+}
+
+public interface IAchievementHandler
+{
+    void AchievementCompleted(Achievement achievement);
+}

@@ -76,10 +76,10 @@ public class Powerup : MonoBehaviour
             }
             _collider.enabled = false;
             _renderer.enabled = false;
-            if (!Platform.IsMobilePlatform() || _settings.RenderQuality != RenderQuality.Low) {
+            if (!Platform.IsMobilePlatform() || _settings.RenderQuality != QualityLevel.Low) {
                 activated.Play();
             }
-            if (_settings.Sound != Sound.Disabled) {
+            if (_settings.Sound != SoundLevel.None) {
                 _source.Play();
             }
             if (_world.type == WorldType.Tutorial) {
@@ -90,7 +90,7 @@ public class Powerup : MonoBehaviour
 
     private void Update()
     {
-        if (_world == null || _world.State != WorldState.Active) {
+        if (_world == null || _world.State != WorldState.Playing) {
             return;
         }
         // The height check runs before any state check, so a powerup below minHeight is released
@@ -147,4 +147,17 @@ public class Powerup : MonoBehaviour
         _source = GetComponent<AudioSource>();
         _settings = Settings.Instance;
     }
+}
+
+public enum PowerupType
+{
+    Life,
+    Death,
+    Clock
+}
+
+public enum PowerupState
+{
+    Falling,
+    Activated
 }

@@ -81,7 +81,7 @@ public class Powerups : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if (_world == null || _world.State != WorldState.Active || _world.type == WorldType.Tutorial) {
+        if (_world == null || _world.State != WorldState.Playing || _world.type == WorldType.Tutorial) {
             return;
         }
         if (_numActive >= maxCount) {
@@ -148,4 +148,10 @@ public class Powerups : MonoBehaviour
             _generator.SetInitial(i, v);
         }
     }
+}
+
+[Serializable]
+public class PowerupDefinition
+{
+    public GameObject prefab;
 }

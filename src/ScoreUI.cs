@@ -394,3 +394,10 @@ public class ScoreUI : MonoBehaviour
         _vertical = false;
     }
 }
+
+public enum GlobalScorePosition
+{
+    Initial,
+    Home,
+    Current
+}

@@ -236,3 +236,28 @@ public class Settings
         PlayerPrefs.Save();
     }
 }
+
+public enum SoundLevel
+{
+    None,
+    Minimal,
+    Full
+}
+
+public enum QualityLevel
+{
+    Very_Low,
+    Low,
+    Medium,
+    High
+}
+
+[Serializable]
+public struct GameStats
+{
+    public int games;
+    public int longest;
+    public int nuts;
+    public int hits;
+    public int bounces;
+}

@@ -184,7 +184,7 @@ public class Slingshot : MonoBehaviour {
 	private void Update() {
 		if (_world == null) return;
 
-		if (_world.State != WorldState.Running) return;
+		if (_world.State != WorldState.Playing) return;
 		if (_world.type == WorldType.Menu) return;
 
 		if (_state == SlingshotState.Idle) {
@@ -341,4 +341,17 @@ public class Slingshot : MonoBehaviour {
 			_nutGenerator.SetInitial(i, nutDefinitions[i].probability);
 		}
 	}
+}
+
+public enum SlingshotState {
+	Idle,
+	Drawing,
+	Firing,
+	Recoiling
+}
+
+[Serializable]
+public class NutDefinition {
+	public GameObject prefab;
+	public float probability;
 }

@@ -105,3 +105,19 @@ public class Theme {
 		return critterGoggleMeshes[UnityEngine.Random.Range(0, critterGoggleMeshes.Length)];
 	}
 }
+
+public enum ThemeType {
+	Classic,
+	Spring,
+	Autumn,
+	Winter,
+	Night,
+	City
+}
+
+public enum ThemeWeatherType {
+	None,
+	Flower,
+	Rainy,
+	Snowy
+}

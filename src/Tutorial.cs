@@ -408,7 +408,7 @@ public class Tutorial : MonoBehaviour {
 	}
 
 	private void FixedUpdate() {
-		if (_world.State != WorldState.Running) return;
+		if (_world.State != WorldState.Playing) return;
 
 		// if the player isn't able to figure it out, provide a hint
 		if (!_hasHint && _hintTime > 0) {
@@ -436,4 +436,35 @@ public class Tutorial : MonoBehaviour {
 	private void Awake() {
 		_settings = Settings.Instance;
 	}
+}
+
+public enum TutorialState {
+	Slingshot,
+	Critter,
+	Walking,
+	Running,
+	Acorn,
+	Coconut,
+	Walnut,
+	Pistachio,
+	Powerup,
+	Done
+}
+
+public enum ArrowType {
+	None,
+	Static,
+	Bound
+}
+
+[System.Serializable]
+public struct HintInfo {
+	public bool auto;
+	public string hint;
+}
+
+[System.Serializable]
+public struct ArrowState {
+	public ArrowType type;
+	public Vector3 position;
 }

@@ -184,7 +184,7 @@ public class World : MonoBehaviour
             gameUI.UpdateLives(0, _lives, false, false);
             gameUI.UpdateScore(_score, false);
 
-            if (_settings.Sound != SoundType.Disabled)
+            if (_settings.Sound != SoundLevel.None)
             {
                 _source.PlayOneShot(startSound, 0.5f);
             }
@@ -262,7 +262,7 @@ public class World : MonoBehaviour
             return;
         }
 
-        if (change < 0 && _settings.Sound != SoundType.Disabled)
+        if (change < 0 && _settings.Sound != SoundLevel.None)
         {
             _source.PlayOneShot(lifeSound, 0.5f);
         }
@@ -566,4 +566,18 @@ public class World : MonoBehaviour
             pauseAction.Enable();
         }
     }
+}
+
+public enum WorldType
+{
+    Menu,
+    Game,
+    Tutorial
+}
+
+public enum WorldState
+{
+    Playing,
+    Paused,
+    Over
 }
