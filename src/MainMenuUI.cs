@@ -382,6 +382,10 @@ public class MainMenuUI : MonoBehaviour
     /// </summary>
     IEnumerator ShowPage(bool hide)
     {
+        // Waits a frame first: the caller stores this coroutine in _animation, so it can only be
+        // cleared at the end once that has happened, even when the slide is skipped in portrait.
+        yield return null;
+
         float t = 0f;
         Vector2 offset = Vector2.zero;
 

@@ -220,6 +220,7 @@ public class ScoreUI : MonoBehaviour
         _initialScores = null;
         var account = Platform.CurrentAccount();
         loadingSpinner.SetActive(true);
+        loadingFailed.SetActive(false);
         // Signed-out players have no position of their own, so they always get a plain page
         // request.
         if (position == GlobalScorePosition.Current || !account.Authenticated)

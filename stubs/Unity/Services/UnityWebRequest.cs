@@ -37,6 +37,7 @@ namespace UnityEngine.Networking
         private UnityWebRequestAsyncOperation _operation;
         private volatile bool _disposed;
         private volatile bool _finished;
+        private Task _sending;
 
         private UnityWebRequest(string url, HttpMethod method, byte[] body, string contentType)
         {
@@ -84,7 +85,7 @@ namespace UnityEngine.Networking
                 throw new ObjectDisposedException(nameof(UnityWebRequest));
             }
             _operation = new UnityWebRequestAsyncOperation(this);
-            _ = SendAsync();
+            _sending = SendAsync();
             return _operation;
         }
 
@@ -101,6 +102,12 @@ namespace UnityEngine.Networking
 
         /// <summary>Set (last, after result, error and text) on the thread that received the answer.</summary>
         internal bool Finished => _finished;
+
+        /// <summary>Blocks until the answer (or failure) is in; SendAsync catches every failure, so this never throws.</summary>
+        internal void WaitForAnswer()
+        {
+            _sending.Wait();
+        }
 
         internal static string MapUrl(string url)
         {
