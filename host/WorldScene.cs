@@ -105,7 +105,6 @@ public static class WorldScene
     {
         go.transform.position = new Vector3(0.0f, 9.0f, -10.0f);
         var camera = go.AddComponent<Camera>();
-        camera.orthographic = true;
         camera.orthographicSize = 9.0f;
         var scaler = go.AddComponent<CameraScaler>();
         scaler.canvasTransform = canvas;

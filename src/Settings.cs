@@ -103,6 +103,8 @@ public class Settings
                 _scores[_MaxScores - 1].score = score.score;
                 _scores[_MaxScores - 1].time = score.time;
                 index = i;
+                // The resort puts a newer score before equal older ones, so it ranks above them.
+                while (index > 0 && _scores[index - 1].score == score.score) index--;
                 break;
             }
         }

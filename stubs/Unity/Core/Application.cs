@@ -15,12 +15,6 @@ namespace UnityEngine
 
         public static int targetFrameRate { get; set; } = -1;
 
-        /// <summary>Stand-in only: sets what Application.version reports.</summary>
-        public static void SetVersion(string value)
-        {
-            version = value;
-        }
-
         public static void OpenURL(string url)
         {
             LastOpenedUrl = url;

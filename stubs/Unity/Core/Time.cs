@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public static float deltaTime => (float)(_inFixedStep ? FixedStep : FrameStep);
 
-        public static float fixedDeltaTime => (float)FixedStep;
-
         public static float realtimeSinceStartup => (float)(_frameCount * FrameStep);
 
         internal static void BeginFrame()

@@ -61,8 +61,6 @@ namespace UnityEngine
         public Color GetColor(int nameID) => _colors.TryGetValue(nameID, out Color value) ? value : Color.black;
 
         public void SetFloat(int nameID, float value) => _floats[nameID] = value;
-
-        public float GetFloat(int nameID) => _floats.TryGetValue(nameID, out float value) ? value : 0.0f;
     }
 
     public sealed class MaterialPropertyBlock
@@ -72,10 +70,6 @@ namespace UnityEngine
 
         public void SetColor(int nameID, Color value) => _colors[nameID] = value;
 
-        public Color GetColor(int nameID) => _colors.TryGetValue(nameID, out Color value) ? value : Color.black;
-
         public void SetVectorArray(int nameID, Vector4[] values) => _vectorArrays[nameID] = (Vector4[])values.Clone();
-
-        public Vector4[] GetVectorArray(int nameID) => _vectorArrays.TryGetValue(nameID, out Vector4[] values) ? values : null;
     }
 }
