@@ -1,0 +1,264 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs 12 to 19 of the plan, played through the start as a person plays them, then the rules of
+/// World.UpdateLives, ScoreUI's global pages and Settings' info popup.
+/// </summary>
+public class GameJobTests
+{
+    private const string ToGameOver = "wait 33\n";
+    private const string ToGlobalPage = "click NextPageButton\nclick NextPageButton\nwait 0.5\nshow\n";
+
+    [Fact]
+    public void Job12GameRound()
+    {
+        using (var play = new Play())
+        {
+            var shows = Shows(play.Run("wait 0.5\npress space\nwait 0.3\nshow\nrelease space\nwait 0.2\nshow\nwait 1.2\n"
+                + Shots(5) + "show\nwait 25\nshow\n", "Game"));
+
+            Assert.Contains("Guide line (24 points) from (-12.0, 3.0)", shows[0]);
+            Assert.DoesNotContain("Guide line", shows[1]);
+            Assert.Contains("nut queue: Pistachio (120), Pistachio (80)", shows[1]);
+            Assert.Contains("Acorn (-10.7, 4.1)", shows[1]);
+            Assert.Contains("ScoreText: \"1\"", shows[2]);
+            Assert.Contains("hearts: [1.00 1.00 0.00]", shows[3]);
+        }
+    }
+
+    [Fact]
+    public void Job13NutEffectsAndPowerups()
+    {
+        using (var play = new Play())
+        {
+            var shows = Shows(play.Run("wait 0.5\n" + Shots(17) + "show\n" + Shots(8) + "show\n", "Game"));
+
+            Assert.Matches("sounds: .*Explosion.*KillAllPowerupActivated", shows[0]);
+            Assert.Contains("ScoreText: \"18\"", shows[0]);
+            Assert.Contains("Puddle (", shows[0]);
+            Assert.Contains("ClockPowerupActivated", shows[1]);
+            Assert.Contains("clock: fill 0.49", shows[1]);
+            Assert.Contains("Wall (", shows[1]);
+        }
+    }
+
+    [Fact]
+    public void Job14PauseResumeRestartAndQuit()
+    {
+        using (var play = new Play())
+        {
+            var shows = Shows(play.Run("wait 0.5\nhold space 0.3\npress escape\nrelease escape\nwait 0.5\nshow\n"
+                + "click SoundButton\nclick MusicButton\nshow\nclick ResumeButton\nwait 0.5\nshow\n"
+                + "click PauseButton\nclick RestartButton\nwait 0.5\nshow\nclick PauseButton\nclick QuitButton\nwait 1.2\nshow\n", "Game"));
+
+            Assert.Contains("open: PausePanel\nhearts: [1.00 1.00 1.00] (off screen)", shows[0]);
+            Assert.Contains("icon SoundOff", shows[1]);
+            Assert.Contains("icon MusicOff", shows[1]);
+            Assert.Contains("open: none\nhearts: [1.00 1.00 1.00]\nnut queue: Pistachio (120), Pistachio (80)\n", shows[2]);
+            Assert.Contains("nut queue: Acorn (120), Pistachio (80)\n", shows[3]);
+            Assert.StartsWith("Menu at", shows[4]);
+        }
+    }
+
+    [Fact]
+    public void Job15GameOverShowsKeepsAndPostsTheScore()
+    {
+        using (var server = new ScoreServer())
+        using (var play = new Play { Server = server.Url })
+        {
+            Post(server, "ann", "Ann", 50);
+            Post(server, "bob", "Bob", 30);
+            Post(server, "cy", "Cy", 0);
+            var over = Shows(play.Named("wait 0.5\n" + Shots(6) + "wait 45\nshow\nclick NextPageButton\nshow\nclick NextPageButton\nwait 0.5\nshow\n", true, "Game"));
+            var later = Shows(play.Run("click ProgressButton\nclick ScoresTab\nshow\nclick GlobalTab\nwait 0.5\nshow\n"));
+
+            Assert.Contains("OverScore: \"1\"\n  OverNutsLabel: \"Nuts\"\n  OverNuts: \"6\"", over[0]);
+            Assert.Matches(@"  1 \| \w+ \d+, \d{4} \| 1 \(highlighted\)\n  -- \| -- \| --", over[1]);
+            Assert.Contains("  2 | Bob | 30\n  3 | Tester | 1 (highlighted)\n  4 | Cy | 0\n", over[2]);
+            Assert.Matches(@"  1 \| \w+ \d+, \d{4} \| 1 \(bold\)", later[0]);
+            Assert.Contains("StatsRightValues: \"6\\n1\\n0\"", later[0]);
+            Assert.Contains("  3 | Tester | 1 (highlighted)\n", later[1]);
+        }
+    }
+
+    [Fact]
+    public void Job16AchievementsTrackedAndKept()
+    {
+        using (var play = new Play())
+        {
+            var game = Shows(play.Named("wait 0.5\n" + Shots(2) + "wait 29.5\nshow\nwait 4\nshow\n", false, "Game"));
+            var later = Shows(play.Run("click ProgressButton\nwait 0.5\nshow\n"));
+
+            Assert.Contains("AchievementUnlocked", game[0]);
+            Assert.Contains("open: GameOverPanel, OverStatsPage, AchievementPopup\n", game[0]);
+            Assert.Contains("AchievementPopupTitle: \"That's Nuts!\"", game[0]);
+            Assert.Contains("open: GameOverPanel, OverStatsPage\n", game[1]);
+            Assert.Contains("AchievementTitle: \"Slinger\"\n  AchievementDescription: \"Fire 100 nuts.\"\n  ProgressText: \"2%\"", later[0]);
+            Assert.Matches("AchievementTitle: \"That's Nuts!\"\n.*\n  AchievementDate: \"Unlocked: ", later[0]);
+        }
+    }
+
+    [Fact]
+    public void Job17TutorialStepsToTheEndAndIsMarkedSeen()
+    {
+        using (var play = new Play())
+        {
+            var shows = Shows(play.Named("click SkipButton\nshow\nclick DeclineButton\nwait 9\nshow\n"
+                + "hold space 0.8\nwait 7\nhold space 0.59\nwait 11.6\nhold space 0.39\nwait 5.75\nhold space 0.39\nwait 2\n"
+                + "hold space 0.5\nwait 3\nhold space 0.5\nwait 6\nhold space 0.5\nwait 5\nhold space 0.5\nwait 5\nshow\n"
+                + "wait 6.9\nhold space 1.2\nwait 3\nshow\nclick TutorialPlayButton\nwait 1\nshow\n", false, "Tutorial"));
+            var later = play.Run("click PlayButton\nwait 1.2\nshow\n");
+
+            Assert.Contains("open: TutorialPanel, SkipPanel\n", shows[0]);
+            Assert.Contains("TutorialText: \"Pull longer for a farther shot: the nut must land past the arrow.\"", shows[1]);
+            Assert.Contains("TutorialText: \"Powerups fall by parachute. Shoot this one to collect an extra life!\"", shows[2]);
+            Assert.Contains("open: TutorialPanel, TutorialDonePanel\nhearts: [] x4", shows[3]);
+            Assert.StartsWith("Game at", shows[4]);
+            Assert.StartsWith("Game at", Shows(later)[0]);
+        }
+    }
+
+    [Fact]
+    public void Job18SceneryByTheme()
+    {
+        using (var play = new Play())
+        {
+            var menu = Shows(play.Named("click SettingsButton\nset ThemeDropdown Winter\nset QualityDropdown High\nwait 0.5\nshow\n"));
+            var game = Shows(play.Run("wait 1\nshow\nwait 1\nshow\n", "Game"));
+
+            Assert.Contains("weather: SnowWeather", menu[0]);
+            Assert.Contains("GrassHigh (8 vertices), 240 instances", menu[0]);
+            Assert.Contains("sky: #DCEAF4\nsun: 8000 K, intensity 0.90\nweather: SnowWeather\nground: top #DDE6EC, bottom #9AA8B4\n", game[0]);
+            Assert.NotEqual(Line(game[0], "clouds at x:"), Line(game[1], "clouds at x:"));
+        }
+    }
+
+    [Fact]
+    public void Job19Music()
+    {
+        using (var play = new Play())
+        {
+            var shows = Shows(play.Named("wait 0.5\nshow\nwait 1.5\nshow\npress escape\nrelease escape\nwait 0.5\nshow\nwait 91\nshow\n"
+                + "click QuitButton\nwait 0.5\nshow\nwait 1\nclick SettingsButton\nset MusicToggle off\nshow\n", false, "Game"));
+
+            Assert.Contains("music: MusicSourceA playing at 0.5 s, volume 0.24, MusicSourceB stopped", shows[0]);
+            Assert.Contains("music: MusicSourceA playing at 2.0 s, volume 0.70,", shows[1]);
+            Assert.Contains("music: MusicSourceA playing at 2.5 s, volume 0.24,", shows[2]);
+            Assert.Contains("music: MusicSourceA playing at 93.5 s, volume 0.24, MusicSourceB playing at 0.5 s, volume 0.24", shows[3]);
+            Assert.Contains("volume 0.33, MusicSourceB playing at 1.1 s, volume 0.33\n", shows[4]);
+            Assert.Matches(@"music: MusicSourceA stopped at 0.0 s, volume [\d.]+, MusicSourceB stopped", shows[5]);
+        }
+    }
+
+    [Fact]
+    public void WorldUpdateLivesKeepsTheTutorialsLastLifeClampsAndEndsTheGameOnce()
+    {
+        using (var play = new Play())
+        {
+            var tutorial = Shows(play.Named("wait 1\nhold space 0.8\nwait 7\nhold space 0.59\nwait 103\nshow\n", false, "Tutorial"));
+            play.Run(ToGameOver + "wait 60\n", "Game");
+            var stats = Shows(play.Run("click ProgressButton\nclick ScoresTab\nshow\n"));
+
+            Assert.Contains("LifeLost x3", tutorial[0]);
+            Assert.Contains("open: TutorialPanel\nhearts: [1.00 0.00 0.00]\n", tutorial[0]);
+            Assert.Contains("StatsLeftValues: \"1\\n00:30\"", stats[0]);
+        }
+
+        string folder = Directory.CreateTempSubdirectory("lives-prefs-").FullName;
+        string previous = Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS_DIR");
+        try
+        {
+            Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_DIR", folder);
+            PlayerPrefs.Reload();
+            var runner = new Runner(TextWriter.Null, TextWriter.Null);
+            runner.Start("Game", 1);
+            var world = Runner.Live<World>().Single();
+            for (int i = 0; i < 7; i++)
+            {
+                world.UpdateLives(1);
+            }
+            runner.Frames(1);
+
+            Assert.Contains("hearts: [] x9", runner.Show());
+        }
+        finally
+        {
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_DIR", previous);
+            PlayerPrefs.Reload();
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public void ScoreUIRanksAcrossPagesAndFillsEmptySlots()
+    {
+        using (var server = new ScoreServer())
+        using (var play = new Play { Server = server.Url })
+        {
+            for (int i = 1; i <= 10; i++)
+            {
+                Post(server, "p" + i, "Player" + i, i * 10);
+            }
+            var shows = Shows(play.Named(ToGameOver + ToGlobalPage + "click ScrollUpButton\nwait 0.5\nshow\n", true, "Game"));
+
+            Assert.Contains("  9 | Player2 | 20\n  10 | Player1 | 10\n  11 | Tester | 0 (highlighted)\n  -- | -- | --\n", shows[0]);
+            Assert.Contains("ScrollDownButton: ScrollDownButtonIconDisabled, disabled", shows[0]);
+            Assert.Contains("score rows:\n  1 | Player10 | 100\n", shows[1]);
+            Assert.Contains("  8 | Player3 | 30\ncontrols:", shows[1]);
+        }
+    }
+
+    [Fact]
+    public void SettingsLoadShowsTheInfoForAnOlderVersionOrASeasonedPlayer()
+    {
+        Assert.Equal(new[] { "open: InfoPopup", "open: none" }, Info(("version", 1)));
+        Assert.Equal(new[] { "open: InfoPopup", "open: none" }, Info(("statGames", 3), ("scoreValue0", 300), ("scoreTime0", 1700000000)));
+        Assert.Equal(new[] { "open: none", "open: none" }, Info(("statGames", 3), ("scoreValue0", 299), ("scoreTime0", 1700000000)));
+        Assert.Equal(new[] { "open: none", "open: none" }, Info(("statGames", 2), ("scoreValue0", 300), ("scoreTime0", 1700000000)));
+    }
+
+    /// <summary>The open line of a first and a second menu run on these stored ints, the name and consent given.</summary>
+    private static string[] Info(params (string Key, int Value)[] ints)
+    {
+        using (var play = new Play())
+        {
+            var entries = ints.Append((Key: "shareScoresConsent", Value: 1)).Select(p => $"\"{p.Key}\": {{\"type\": \"int\", \"value\": {p.Value}}}")
+                .Append("\"localName\": {\"type\": \"string\", \"value\": \"Tester\"}");
+            File.WriteAllText(Path.Combine(play.Prefs, "playerprefs.json"), "{" + string.Join(", ", entries) + "}");
+            return new[] { play.Run("show\n"), play.Run("show\n") }.Select(run => Line(Shows(run)[0], "open:")).ToArray();
+        }
+    }
+
+    private static string Shots(int count)
+    {
+        return string.Concat(Enumerable.Repeat("hold space 0.39\nwait 1.6\n", count));
+    }
+
+    private static string[] Shows(string output)
+    {
+        Assert.DoesNotContain("bad line", output);
+        Assert.DoesNotContain("Exception", output);
+        return output.Split("== show: ").Skip(1).ToArray();
+    }
+
+    private static string Line(string show, string start)
+    {
+        return show.Split('\n').First(line => line.StartsWith(start));
+    }
+
+    private static void Post(ScoreServer server, string id, string name, int score)
+    {
+        using (var client = new HttpClient())
+        {
+            var body = $"{{\"id\": \"{id}\", \"name\": \"{name}\", \"score\": {score}, \"checksum\": \"-\"}}";
+            client.PostAsync(server.Url + "/api/v1/record", new StringContent(body, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        }
+    }
+}
