@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -20,7 +18,7 @@ public class GameJobTests
     {
         using (var play = new Play())
         {
-            var shows = Shows(play.Run("wait 0.5\npress space\nwait 0.3\nshow\nrelease space\nwait 0.2\nshow\nwait 1.2\n"
+            var shows = Play.Shows(play.Run("wait 0.5\npress space\nwait 0.3\nshow\nrelease space\nwait 0.2\nshow\nwait 1.2\n"
                 + Shots(5) + "show\nwait 25\nshow\n", "Game"));
 
             Assert.Contains("Guide line (24 points) from (-12.0, 3.0)", shows[0]);
@@ -37,7 +35,7 @@ public class GameJobTests
     {
         using (var play = new Play())
         {
-            var shows = Shows(play.Run("wait 0.5\n" + Shots(17) + "show\n" + Shots(8) + "show\n", "Game"));
+            var shows = Play.Shows(play.Run("wait 0.5\n" + Shots(17) + "show\n" + Shots(8) + "show\n", "Game"));
 
             Assert.Matches("sounds: .*Explosion.*KillAllPowerupActivated", shows[0]);
             Assert.Contains("ScoreText: \"18\"", shows[0]);
@@ -53,7 +51,7 @@ public class GameJobTests
     {
         using (var play = new Play())
         {
-            var shows = Shows(play.Run("wait 0.5\nhold space 0.3\npress escape\nrelease escape\nwait 0.5\nshow\n"
+            var shows = Play.Shows(play.Run("wait 0.5\nhold space 0.3\npress escape\nrelease escape\nwait 0.5\nshow\n"
                 + "click SoundButton\nclick MusicButton\nshow\nclick ResumeButton\nwait 0.5\nshow\n"
                 + "click PauseButton\nclick RestartButton\nwait 0.5\nshow\nclick PauseButton\nclick QuitButton\nwait 1.2\nshow\n", "Game"));
 
@@ -72,11 +70,11 @@ public class GameJobTests
         using (var server = new ScoreServer())
         using (var play = new Play { Server = server.Url })
         {
-            Post(server, "ann", "Ann", 50);
-            Post(server, "bob", "Bob", 30);
-            Post(server, "cy", "Cy", 0);
-            var over = Shows(play.Named("wait 0.5\n" + Shots(6) + "wait 45\nshow\nclick NextPageButton\nshow\nclick NextPageButton\nwait 0.5\nshow\n", true, "Game"));
-            var later = Shows(play.Run("click ProgressButton\nclick ScoresTab\nshow\nclick GlobalTab\nwait 0.5\nshow\n"));
+            server.Post("ann", "Ann", 50);
+            server.Post("bob", "Bob", 30);
+            server.Post("cy", "Cy", 0);
+            var over = Play.Shows(play.Named("wait 0.5\n" + Shots(6) + "wait 45\nshow\nclick NextPageButton\nshow\nclick NextPageButton\nwait 0.5\nshow\n", true, "Game"));
+            var later = Play.Shows(play.Run("click ProgressButton\nclick ScoresTab\nshow\nclick GlobalTab\nwait 0.5\nshow\n"));
 
             Assert.Contains("OverScore: \"1\"\n  OverNutsLabel: \"Nuts\"\n  OverNuts: \"6\"", over[0]);
             Assert.Matches(@"  1 \| \w+ \d+, \d{4} \| 1 \(highlighted\)\n  -- \| -- \| --", over[1]);
@@ -92,8 +90,8 @@ public class GameJobTests
     {
         using (var play = new Play())
         {
-            var game = Shows(play.Named("wait 0.5\n" + Shots(2) + "wait 29.5\nshow\nwait 4\nshow\n", false, "Game"));
-            var later = Shows(play.Run("click ProgressButton\nwait 0.5\nshow\n"));
+            var game = Play.Shows(play.Named("wait 0.5\n" + Shots(2) + "wait 29.5\nshow\nwait 4\nshow\n", false, "Game"));
+            var later = Play.Shows(play.Run("click ProgressButton\nwait 0.5\nshow\n"));
 
             Assert.Contains("AchievementUnlocked", game[0]);
             Assert.Contains("open: GameOverPanel, OverStatsPage, AchievementPopup\n", game[0]);
@@ -109,7 +107,7 @@ public class GameJobTests
     {
         using (var play = new Play())
         {
-            var shows = Shows(play.Named("click SkipButton\nshow\nclick DeclineButton\nwait 9\nshow\n"
+            var shows = Play.Shows(play.Named("click SkipButton\nshow\nclick DeclineButton\nwait 9\nshow\n"
                 + "hold space 0.8\nwait 7\nhold space 0.59\nwait 11.6\nhold space 0.39\nwait 5.75\nhold space 0.39\nwait 2\n"
                 + "hold space 0.5\nwait 3\nhold space 0.5\nwait 6\nhold space 0.5\nwait 5\nhold space 0.5\nwait 5\nshow\n"
                 + "wait 6.9\nhold space 1.2\nwait 3\nshow\nclick TutorialPlayButton\nwait 1\nshow\n", false, "Tutorial"));
@@ -120,7 +118,7 @@ public class GameJobTests
             Assert.Contains("TutorialText: \"Powerups fall by parachute. Shoot this one to collect an extra life!\"", shows[2]);
             Assert.Contains("open: TutorialPanel, TutorialDonePanel\nhearts: [] x4", shows[3]);
             Assert.StartsWith("Game at", shows[4]);
-            Assert.StartsWith("Game at", Shows(later)[0]);
+            Assert.StartsWith("Game at", Play.Shows(later)[0]);
         }
     }
 
@@ -129,8 +127,8 @@ public class GameJobTests
     {
         using (var play = new Play())
         {
-            var menu = Shows(play.Named("click SettingsButton\nset ThemeDropdown Winter\nset QualityDropdown High\nwait 0.5\nshow\n"));
-            var game = Shows(play.Run("wait 1\nshow\nwait 1\nshow\n", "Game"));
+            var menu = Play.Shows(play.Named("click SettingsButton\nset ThemeDropdown Winter\nset QualityDropdown High\nwait 0.5\nshow\n"));
+            var game = Play.Shows(play.Run("wait 1\nshow\nwait 1\nshow\n", "Game"));
 
             Assert.Contains("weather: SnowWeather", menu[0]);
             Assert.Contains("GrassHigh (8 vertices), 240 instances", menu[0]);
@@ -144,7 +142,7 @@ public class GameJobTests
     {
         using (var play = new Play())
         {
-            var shows = Shows(play.Named("wait 0.5\nshow\nwait 1.5\nshow\npress escape\nrelease escape\nwait 0.5\nshow\nwait 91\nshow\n"
+            var shows = Play.Shows(play.Named("wait 0.5\nshow\nwait 1.5\nshow\npress escape\nrelease escape\nwait 0.5\nshow\nwait 91\nshow\n"
                 + "click QuitButton\nwait 0.5\nshow\nwait 1\nclick SettingsButton\nset MusicToggle off\nshow\n", false, "Game"));
 
             Assert.Contains("music: MusicSourceA playing at 0.5 s, volume 0.24, MusicSourceB stopped", shows[0]);
@@ -161,38 +159,34 @@ public class GameJobTests
     {
         using (var play = new Play())
         {
-            var tutorial = Shows(play.Named("wait 1\nhold space 0.8\nwait 7\nhold space 0.59\nwait 103\nshow\n", false, "Tutorial"));
+            var tutorial = Play.Shows(play.Named("wait 1\nhold space 0.8\nwait 7\nhold space 0.59\nwait 103\nshow\n", false, "Tutorial"));
             play.Run(ToGameOver + "wait 60\n", "Game");
-            var stats = Shows(play.Run("click ProgressButton\nclick ScoresTab\nshow\n"));
+            var stats = Play.Shows(play.Run("click ProgressButton\nclick ScoresTab\nshow\n"));
 
             Assert.Contains("LifeLost x3", tutorial[0]);
             Assert.Contains("open: TutorialPanel\nhearts: [1.00 0.00 0.00]\n", tutorial[0]);
             Assert.Contains("StatsLeftValues: \"1\\n00:30\"", stats[0]);
         }
 
-        string folder = Directory.CreateTempSubdirectory("lives-prefs-").FullName;
-        string previous = Environment.GetEnvironmentVariable("UNITY_PLAYERPREFS_DIR");
-        try
+        using (new TempPrefs())
         {
-            Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_DIR", folder);
-            PlayerPrefs.Reload();
-            var runner = new Runner(TextWriter.Null, TextWriter.Null);
-            runner.Start("Game", 1);
-            var world = Runner.Live<World>().Single();
-            for (int i = 0; i < 7; i++)
+            try
             {
-                world.UpdateLives(1);
-            }
-            runner.Frames(1);
+                var runner = new Runner(TextWriter.Null, TextWriter.Null);
+                runner.Start("Game", 1);
+                var world = Runner.Live<World>().Single();
+                for (int i = 0; i < 7; i++)
+                {
+                    world.UpdateLives(1);
+                }
+                runner.Frames(1);
 
-            Assert.Contains("hearts: [] x9", runner.Show());
-        }
-        finally
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_DIR", previous);
-            PlayerPrefs.Reload();
-            Directory.Delete(folder, true);
+                Assert.Contains("hearts: [] x9", runner.Show());
+            }
+            finally
+            {
+                EngineLoop.Reset();
+            }
         }
     }
 
@@ -204,9 +198,9 @@ public class GameJobTests
         {
             for (int i = 1; i <= 10; i++)
             {
-                Post(server, "p" + i, "Player" + i, i * 10);
+                server.Post("p" + i, "Player" + i, i * 10);
             }
-            var shows = Shows(play.Named(ToGameOver + ToGlobalPage + "click ScrollUpButton\nwait 0.5\nshow\n", true, "Game"));
+            var shows = Play.Shows(play.Named(ToGameOver + ToGlobalPage + "click ScrollUpButton\nwait 0.5\nshow\n", true, "Game"));
 
             Assert.Contains("  9 | Player2 | 20\n  10 | Player1 | 10\n  11 | Tester | 0 (highlighted)\n  -- | -- | --\n", shows[0]);
             Assert.Contains("ScrollDownButton: ScrollDownButtonIconDisabled, disabled", shows[0]);
@@ -229,10 +223,8 @@ public class GameJobTests
     {
         using (var play = new Play())
         {
-            var entries = ints.Append((Key: "shareScoresConsent", Value: 1)).Select(p => $"\"{p.Key}\": {{\"type\": \"int\", \"value\": {p.Value}}}")
-                .Append("\"localName\": {\"type\": \"string\", \"value\": \"Tester\"}");
-            File.WriteAllText(Path.Combine(play.Prefs, "playerprefs.json"), "{" + string.Join(", ", entries) + "}");
-            return new[] { play.Run("show\n"), play.Run("show\n") }.Select(run => Line(Shows(run)[0], "open:")).ToArray();
+            play.Store(ints.Select(p => (p.Key, (object)p.Value)).Append(("shareScoresConsent", 1)).Append(("localName", "Tester")).ToArray());
+            return new[] { play.Run("show\n"), play.Run("show\n") }.Select(run => Line(Play.Shows(run)[0], "open:")).ToArray();
         }
     }
 
@@ -241,24 +233,8 @@ public class GameJobTests
         return string.Concat(Enumerable.Repeat("hold space 0.39\nwait 1.6\n", count));
     }
 
-    private static string[] Shows(string output)
-    {
-        Assert.DoesNotContain("bad line", output);
-        Assert.DoesNotContain("Exception", output);
-        return output.Split("== show: ").Skip(1).ToArray();
-    }
-
     private static string Line(string show, string start)
     {
         return show.Split('\n').First(line => line.StartsWith(start));
-    }
-
-    private static void Post(ScoreServer server, string id, string name, int score)
-    {
-        using (var client = new HttpClient())
-        {
-            var body = $"{{\"id\": \"{id}\", \"name\": \"{name}\", \"score\": {score}, \"checksum\": \"-\"}}";
-            client.PostAsync(server.Url + "/api/v1/record", new StringContent(body, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
-        }
     }
 }

@@ -1,8 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using Xunit;
 
 /// <summary>
@@ -20,8 +17,8 @@ public class MenuJobTests
         using (var older = new Play())
         {
             var first = play.Run("show\n");
-            Store(older, ("version", 1), ("localName", "Nora"));
-            var upgrade = Shows(older.Run("show\n"));
+            older.Store(("version", 1), ("localName", "Nora"));
+            var upgrade = Play.Shows(older.Run("show\n"));
 
             Assert.Contains("Authentication for local user result = <true>", first);
             Assert.Contains("open: NamePopup\n", first);
@@ -37,11 +34,11 @@ public class MenuJobTests
         using (var play = new Play())
         using (var older = new Play())
         {
-            var named = Shows(play.Run("click NameShareToggle\nclick NameOkButton\nclick SettingsButton\nshow\nset NameInput Nutty Nora\n"));
-            var renamed = Shows(play.Run("click SettingsButton\nshow\n"));
-            Store(older, ("version", 1), ("localName", "Nora"));
-            var answered = Shows(older.Run("click ShareNoButton\nclick InfoOkayButton\nshow\n"));
-            var later = Shows(older.Run("click SettingsButton\nshow\n"));
+            var named = Play.Shows(play.Run("click NameShareToggle\nclick NameOkButton\nclick SettingsButton\nshow\nset NameInput Nutty Nora\n"));
+            var renamed = Play.Shows(play.Run("click SettingsButton\nshow\n"));
+            older.Store(("version", 1), ("localName", "Nora"));
+            var answered = Play.Shows(older.Run("click ShareNoButton\nclick InfoOkayButton\nshow\n"));
+            var later = Play.Shows(older.Run("click SettingsButton\nshow\n"));
 
             Assert.Contains("open: SettingsPage\n", named[0]);
             Assert.Contains("NameInput: \"Anonymous\", InputFrame\n  ShareToggle: on\n", named[0]);
@@ -57,7 +54,7 @@ public class MenuJobTests
     {
         using (var play = new Play())
         {
-            var shows = Shows(play.Run(Named + "click PlayButton\nwait 0.5\nshow\nwait 1\nshow\n"
+            var shows = Play.Shows(play.Run(Named + "click PlayButton\nwait 0.5\nshow\nwait 1\nshow\n"
                 + "click SkipButton\nclick SkipMenuButton\nwait 1.2\nshow\nclick PlayButton\nwait 1.2\nshow\n"));
 
             Assert.StartsWith("Menu at", shows[0]);
@@ -73,9 +70,9 @@ public class MenuJobTests
     {
         using (var play = new Play())
         {
-            var set = Shows(play.Run(Named + "click SettingsButton\nwait 0.5\nset ThemeDropdown Winter\nshow\n"
+            var set = Play.Shows(play.Run(Named + "click SettingsButton\nwait 0.5\nset ThemeDropdown Winter\nshow\n"
                 + "set QualityDropdown Low\nset WeatherToggle off\nset FullscreenToggle off\nset SoundDropdown Minimal\nset MusicToggle off\nshow\n"));
-            var kept = Shows(play.Run("click SettingsButton\nwait 0.5\nshow\n"));
+            var kept = Play.Shows(play.Run("click SettingsButton\nwait 0.5\nshow\n"));
 
             Assert.Contains("sky: #DCEAF4\n", set[0]);
             Assert.Contains("weather: SnowWeather\n", set[0]);
@@ -94,11 +91,11 @@ public class MenuJobTests
         using (var play = new Play { Server = server.Url })
         {
             play.Run("set NameField Tester\nclick NameShareToggle\nclick NameOkButton\n");
-            Post(server, "ann", "Ann", 50);
-            Post(server, PlayerId(play), "Tester", 30);
-            var shows = Shows(play.Run("click SettingsButton\nset ShareToggle off\nshow\nclick ResetNoButton\nclick BackButton\n" + OpenGlobal
+            server.Post("ann", "Ann", 50);
+            server.Post(play.PlayerId, "Tester", 30);
+            var shows = Play.Shows(play.Run("click SettingsButton\nset ShareToggle off\nshow\nclick ResetNoButton\nclick BackButton\n" + OpenGlobal
                 + "click BackButton\nclick SettingsButton\nset ShareToggle on\nset ShareToggle off\nclick ResetYesButton\nwait 0.5\n"));
-            var later = Shows(play.Run(OpenGlobal));
+            var later = Play.Shows(play.Run(OpenGlobal));
 
             Assert.Contains("open: SettingsPage, ResetPopup\n", shows[0]);
             Assert.Contains("open: ProgressPage\n", shows[1]);
@@ -112,11 +109,11 @@ public class MenuJobTests
     {
         using (var play = new Play())
         {
-            Store(play, ("version", 2), ("localName", "Tester"), ("shareScoresConsent", 1), ("localAProgress00", 1), ("localAUpdate00", 1718452800),
+            play.Store(("version", 2), ("localName", "Tester"), ("shareScoresConsent", 1), ("localAProgress00", 1), ("localAUpdate00", 1718452800),
                 ("localAProgress04", 40), ("localAUpdate04", 1718452800), ("statGames", 5), ("statLongest", 754), ("statNuts", 1234),
                 ("statHits", 56), ("statBounces", 7), ("scoreValue0", 300), ("scoreTime0", 1718452800), ("scoreValue1", 250),
                 ("scoreTime1", 1718539200), ("scoreValue2", 120), ("scoreTime2", 1718625600), ("scoreValue3", 80), ("scoreTime3", 1718712000));
-            var shows = Shows(play.Run("click ProgressButton\nshow\nclick ScoresTab\nshow\n"));
+            var shows = Play.Shows(play.Run("click ProgressButton\nshow\nclick ScoresTab\nshow\n"));
 
             Assert.Contains("GlobalTabLabel: \"Global\"\n  AchievementTitle: \"Slinger\"\n  AchievementDescription: \"Fire 100 nuts.\"\n  ProgressText: \"40%\"\n", shows[0]);
             Assert.Contains("AchievementTitle: \"That's Nuts!\"\n  AchievementDescription: \"Play your first game.\"\n"
@@ -138,12 +135,12 @@ public class MenuJobTests
             play.Run(Named);
             for (int i = 1; i <= 20; i++)
             {
-                Post(server, "p" + i, "Player " + i, 1000 - 10 * i);
+                server.Post("p" + i, "Player " + i, 1000 - 10 * i);
             }
-            Post(server, PlayerId(play), "Tester", 895);
-            var shows = Shows(play.Run("click ProgressButton\nclick GlobalTab\nshow\n" + "wait 0.5\nshow\nclick ScrollDownButton\nwait 0.5\nshow\n"
+            server.Post(play.PlayerId, "Tester", 895);
+            var shows = Play.Shows(play.Run("click ProgressButton\nclick GlobalTab\nshow\n" + "wait 0.5\nshow\nclick ScrollDownButton\nwait 0.5\nshow\n"
                 + "click ScrollUpButton\nwait 0.5\nclick ScrollUpButton\nwait 0.5\nshow\nclick ScrollHomeButton\nwait 0.5\nshow\n"));
-            var failed = Shows(offline.Run(Named + OpenGlobal));
+            var failed = Play.Shows(offline.Run(Named + OpenGlobal));
 
             Assert.Contains("spinner: LoadingSpinner\n", shows[0]);
             Assert.Contains("  10 | Player 10 | 900\n  11 | Tester | 895 (highlighted)\n", shows[1]);
@@ -159,7 +156,7 @@ public class MenuJobTests
     {
         using (var play = new Play())
         {
-            var shows = Shows(play.Run(Named + "click NutopediaButton\nshow\nclick PrevButton\nshow\nclick NextButton\nshow\n"
+            var shows = Play.Shows(play.Run(Named + "click NutopediaButton\nshow\nclick PrevButton\nshow\nclick NextButton\nshow\n"
                 + "click CrittersTab\nclick NextButton\nshow\nclick PowerupsTab\nclick PrevButton\nshow\n"));
 
             Assert.Contains("EntryName: \"Acorn\"", shows[0]);
@@ -177,7 +174,7 @@ public class MenuJobTests
         {
             var output = play.Run(Named + "click CreditsButton\nshow\nclick CreditsArtTab\nclick InstagramButton\nclick WebButton\nshow\n"
                 + "click BackButton\nshow\nclick CreditsButton\npress escape\nrelease escape\nshow\npress escape\nrelease escape\nshow\n");
-            var shows = Shows(output);
+            var shows = Play.Shows(output);
 
             Assert.Contains("open: CreditsPage, CreditsGamePage\n", shows[0]);
             Assert.Contains("open: CreditsPage, CreditsArtPage\n", shows[1]);
@@ -194,7 +191,7 @@ public class MenuJobTests
     {
         using (var play = new Play())
         {
-            var shows = Shows(play.Run(Named + "screen 1080 1920\nwait 0.2\nshow\nclick SettingsButton\nshow\n"
+            var shows = Play.Shows(play.Run(Named + "screen 1080 1920\nwait 0.2\nshow\nclick SettingsButton\nshow\n"
                 + "click BackButton\nclick ProgressButton\nclick ScoresTab\nshow\nscreen 1920 1080\nwait 0.2\nshow\n"));
 
             Assert.Contains("camera: size 16.00 ", shows[0]);
@@ -212,7 +209,7 @@ public class MenuJobTests
     {
         using (var play = new Play())
         {
-            var shows = Shows(play.Run(Named + "click SettingsButton\nshow\nset SoundDropdown Minimal\nclick BackButton\nclick ProgressButton\nclick GlobalTab\nshow\n"));
+            var shows = Play.Shows(play.Run(Named + "click SettingsButton\nshow\nset SoundDropdown Minimal\nclick BackButton\nclick ProgressButton\nclick GlobalTab\nshow\n"));
 
             Assert.Matches("sounds: .*ButtonHover", shows[0]);
             Assert.Contains("SettingsButton: SettingsButtonIconSelected, selected (turned ", shows[0]);
@@ -222,39 +219,9 @@ public class MenuJobTests
         }
     }
 
-    private static string[] Shows(string output)
-    {
-        Assert.DoesNotContain("bad line", output);
-        Assert.DoesNotContain("Exception", output);
-        return output.Split("== show: ").Skip(1).ToArray();
-    }
-
-    /// <summary>Stores PlayerPrefs (ints and strings) before the first run, as an earlier player left them.</summary>
-    private static void Store(Play play, params (string Key, object Value)[] values)
-    {
-        var entries = values.Select(p => p.Value is int n
-            ? $"\"{p.Key}\": {{\"type\": \"int\", \"value\": {n}}}"
-            : $"\"{p.Key}\": {{\"type\": \"string\", \"value\": \"{p.Value}\"}}");
-        File.WriteAllText(Path.Combine(play.Prefs, "playerprefs.json"), "{" + string.Join(", ", entries) + "}");
-    }
-
     /// <summary>A Unix time's local date, as the game writes it.</summary>
     private static string Day(int time)
     {
         return $"{DateTimeOffset.FromUnixTimeSeconds(time).LocalDateTime:MMM d, yyyy}";
-    }
-
-    private static string PlayerId(Play play)
-    {
-        return "lcl." + File.ReadAllText(Path.Combine(play.Prefs, "analytics-user-id.txt")).Trim();
-    }
-
-    private static void Post(ScoreServer server, string id, string name, int score)
-    {
-        using (var client = new HttpClient())
-        {
-            var body = $"{{\"id\": \"{id}\", \"name\": \"{name}\", \"score\": {score}, \"checksum\": \"-\"}}";
-            client.PostAsync(server.Url + "/api/v1/record", new StringContent(body, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
-        }
     }
 }

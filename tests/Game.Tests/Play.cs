@@ -1,9 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
-using System.Threading;
+using System.Text;
+using UnityEngine;
+using Xunit;
 
 /// <summary>
 /// Runs the start (host/) as a person plays it: a script of commands on standard input, a fixed
@@ -40,6 +44,26 @@ public sealed class Play : IDisposable
             process.WaitForExit();
             return output + errors.Result;
         }
+    }
+
+    /// <summary>The player's id on the score server, once a run has made it.</summary>
+    public string PlayerId => "lcl." + File.ReadAllText(Path.Combine(Prefs, "analytics-user-id.txt")).Trim();
+
+    /// <summary>What each `show` printed; a run with a bad line or an exception fails.</summary>
+    public static string[] Shows(string output)
+    {
+        Assert.DoesNotContain("bad line", output);
+        Assert.DoesNotContain("Exception", output);
+        return output.Split("== show: ").Skip(1).ToArray();
+    }
+
+    /// <summary>Stores PlayerPrefs (ints and strings) before the first run, as an earlier player left them.</summary>
+    public void Store(params (string Key, object Value)[] values)
+    {
+        var entries = values.Select(p => p.Value is int n
+            ? $"\"{p.Key}\": {{\"type\": \"int\", \"value\": {n}}}"
+            : $"\"{p.Key}\": {{\"type\": \"string\", \"value\": \"{p.Value}\"}}");
+        File.WriteAllText(Path.Combine(Prefs, "playerprefs.json"), "{" + string.Join(", ", entries) + "}");
     }
 
     /// <summary>The first run's name popup answered, sharing as given.</summary>
@@ -86,9 +110,40 @@ public sealed class ScoreServer : IDisposable
         _process.StandardOutput.ReadToEndAsync();
     }
 
+    /// <summary>Records a score as another player's game would.</summary>
+    public void Post(string id, string name, int score)
+    {
+        using (var client = new HttpClient())
+        {
+            var body = $"{{\"id\": \"{id}\", \"name\": \"{name}\", \"score\": {score}, \"checksum\": \"-\"}}";
+            client.PostAsync(Url + "/api/v1/record", new StringContent(body, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        }
+    }
+
     public void Dispose()
     {
         _process.Kill(true);
         _process.WaitForExit();
+    }
+}
+
+/// <summary>PlayerPrefs of the tests that run the game in this process, in a folder of their own.</summary>
+public sealed class TempPrefs : IDisposable
+{
+    private const string Variable = "UNITY_PLAYERPREFS_DIR";
+    private readonly string _previous = Environment.GetEnvironmentVariable(Variable);
+    private readonly string _folder = Directory.CreateTempSubdirectory("test-prefs-").FullName;
+
+    public TempPrefs()
+    {
+        Environment.SetEnvironmentVariable(Variable, _folder);
+        PlayerPrefs.Reload();
+    }
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable(Variable, _previous);
+        PlayerPrefs.Reload();
+        Directory.Delete(_folder, true);
     }
 }

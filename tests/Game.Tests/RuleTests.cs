@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -315,23 +314,4 @@ public class RuleTests
     }
 
     /// <summary>Points PlayerPrefs at a new temporary folder, and back at the previous one on Dispose.</summary>
-    private sealed class TempPrefs : IDisposable
-    {
-        private const string Variable = "UNITY_PLAYERPREFS_DIR";
-        private readonly string _previous = Environment.GetEnvironmentVariable(Variable);
-        private readonly string _folder = Directory.CreateTempSubdirectory("rule-prefs-").FullName;
-
-        public TempPrefs()
-        {
-            Environment.SetEnvironmentVariable(Variable, _folder);
-            PlayerPrefs.Reload();
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable(Variable, _previous);
-            PlayerPrefs.Reload();
-            Directory.Delete(_folder, true);
-        }
-    }
 }
