@@ -127,9 +127,7 @@ public static class GameScene
         ui.clockAudio = Ui.Source(ui.clock, "ClockTick", 1.0f);
         ui.clockAudio.loop = true;
 
-        var pause = Ui.Node("PausePanel", go.transform, false);
-        Ui.Fill(pause);
-        Ui.Image("PauseBackground", pause.transform, "PanelBackground", new Color(0.0f, 0.0f, 0.0f, 0.5f));
+        var pause = DimPanel("Pause", go.transform);
         Ui.Place(Ui.Text("PauseTitle", pause.transform, "Paused", 96.0f), 0.0f, 300.0f, 800.0f, 140.0f);
         Ui.Place(Ui.Button("ResumeButton", pause.transform, "Resume", ui.ButtonResume), 0.0f, 120.0f, 480.0f, 110.0f);
         Ui.Place(Ui.Button("RestartButton", pause.transform, "Restart", ui.ButtonRestart), 0.0f, -10.0f, 480.0f, 110.0f);
@@ -140,9 +138,7 @@ public static class GameScene
         ui.musicImages = Ui.Sprites("MusicOff", "MusicOn");
         ui.pauseUI = pause;
 
-        var over = Ui.Node("GameOverPanel", go.transform, false);
-        Ui.Fill(over);
-        Ui.Image("GameOverBackground", over.transform, "PanelBackground", new Color(0.0f, 0.0f, 0.0f, 0.5f));
+        var over = DimPanel("GameOver", go.transform);
         Ui.Place(Ui.Text("GameOverTitle", over.transform, "Game Over", 96.0f), 0.0f, 420.0f, 800.0f, 140.0f);
         ui.pageTitle = Ui.Text("OverPageTitle", over.transform, "Stats", 56.0f);
         Ui.Place(ui.pageTitle, 0.0f, 300.0f, 600.0f, 80.0f);
@@ -210,9 +206,7 @@ public static class GameScene
         Ui.Place(Ui.Button("TutorialMenuButton", done.transform, "Menu", tutorial.ButtonMenu), 260.0f, 0.0f, 480.0f, 110.0f);
         tutorial.buttons = done;
 
-        var frame = Ui.Node("SkipPanel", canvas, false);
-        Ui.Fill(frame);
-        Ui.Image("SkipBackground", frame.transform, "PanelBackground", new Color(0.0f, 0.0f, 0.0f, 0.5f));
+        var frame = DimPanel("Skip", canvas);
         Ui.Place(Ui.Text("SkipQuestion", frame.transform, "Skip the tutorial?", 64.0f), 0.0f, 200.0f, 1000.0f, 120.0f);
         Ui.Place(Ui.Button("SkipPlayButton", frame.transform, "Play", tutorial.ButtonPlay), 0.0f, 40.0f, 480.0f, 110.0f);
         Ui.Place(Ui.Button("SkipMenuButton", frame.transform, "Menu", tutorial.ButtonMenu), 0.0f, -90.0f, 480.0f, 110.0f);
@@ -265,5 +259,14 @@ public static class GameScene
         var value = Ui.Text("Over" + label, parent, "0", 56.0f);
         Ui.Place(value, 200.0f, y, 400.0f, 100.0f);
         return value;
+    }
+
+    /// <summary>An inactive full-screen panel NAMEPanel over a dimmed NAMEBackground.</summary>
+    private static GameObject DimPanel(string name, Transform parent)
+    {
+        var panel = Ui.Node(name + "Panel", parent, false);
+        Ui.Fill(panel);
+        Ui.Image(name + "Background", panel.transform, "PanelBackground", new Color(0.0f, 0.0f, 0.0f, 0.5f));
+        return panel;
     }
 }
