@@ -110,14 +110,17 @@ public class GameJobTests
             var shows = Play.Shows(play.Named("click SkipButton\nshow\nclick DeclineButton\nwait 9\nshow\n"
                 + "hold space 0.8\nwait 7\nhold space 0.59\nwait 11.6\nhold space 0.39\nwait 5.75\nhold space 0.39\nwait 2\n"
                 + "hold space 0.5\nwait 3\nhold space 0.5\nwait 6\nhold space 0.5\nwait 5\nhold space 0.5\nwait 5\nshow\n"
-                + "wait 6.9\nhold space 1.2\nwait 3\nshow\nclick TutorialPlayButton\nwait 1\nshow\n", false, "Tutorial"));
+                + "wait 40\nshow\nwait 0.9\nhold space 1.2\nwait 3\nshow\nclick TutorialPlayButton\nwait 1\nshow\n", false, "Tutorial"));
             var later = play.Run("click PlayButton\nwait 1.2\nshow\n");
 
             Assert.Contains("open: TutorialPanel, SkipPanel\n", shows[0]);
             Assert.Contains("TutorialText: \"Pull longer for a farther shot: the nut must land past the arrow.\"", shows[1]);
             Assert.Contains("TutorialText: \"Powerups fall by parachute. Shoot this one to collect an extra life!\"", shows[2]);
-            Assert.Contains("open: TutorialPanel, TutorialDonePanel\nhearts: [] x4", shows[3]);
-            Assert.StartsWith("Game at", shows[4]);
+            // The first powerup falls unhit; the tutorial sends another.
+            Assert.Contains("TutorialText: \"The powerup got away. Here comes another one: hit it!\"", shows[3]);
+            Assert.Contains("LifePowerup (5.0, 13.2)", shows[3]);
+            Assert.Contains("open: TutorialPanel, TutorialDonePanel\nhearts: [] x4", shows[4]);
+            Assert.StartsWith("Game at", shows[5]);
             Assert.StartsWith("Game at", Play.Shows(later)[0]);
         }
     }

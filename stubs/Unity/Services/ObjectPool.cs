@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: ObjectPool<T>, a stack of released objects handed out again by Get.
+// Stand-in for the Unity engine: ObjectPool<T>, a stack of released objects handed out again by Get, counted as Unity counts them.
 using System;
 using System.Collections.Generic;
 
@@ -14,7 +14,7 @@ namespace UnityEngine.Pool
         private readonly int _maxSize;
         private readonly List<T> _inactive;
         private readonly HashSet<T> _inactiveSet = new HashSet<T>(ReferenceEqualityComparer.Instance);
-        private int _active;
+        private int _countAll;
 
         public ObjectPool(Func<T> createFunc, Action<T> actionOnGet = null, Action<T> actionOnRelease = null,
             Action<T> actionOnDestroy = null, bool collectionCheck = true, int defaultCapacity = 10, int maxSize = 10000)
@@ -36,8 +36,14 @@ namespace UnityEngine.Pool
             _inactive = new List<T>(defaultCapacity);
         }
 
-        /// <summary>Objects handed out by Get and not released since.</summary>
-        public int CountActive => _active;
+        /// <summary>Objects the pool made itself (createFunc, in Get) and has not destroyed.</summary>
+        private int CountAll => _countAll;
+
+        /// <summary>Objects kept for a later Get.</summary>
+        private int CountInactive => _inactive.Count;
+
+        /// <summary>CountAll less CountInactive: below zero while the pool keeps objects made elsewhere and released to it.</summary>
+        public int CountActive => CountAll - CountInactive;
 
         /// <summary>The most recently released object, or a new one from createFunc when none is kept.</summary>
         public T Get()
@@ -46,6 +52,7 @@ namespace UnityEngine.Pool
             if (_inactive.Count == 0)
             {
                 element = _createFunc();
+                _countAll++;
             }
             else
             {
@@ -53,12 +60,11 @@ namespace UnityEngine.Pool
                 _inactive.RemoveAt(_inactive.Count - 1);
                 _inactiveSet.Remove(element);
             }
-            _active++;
             _actionOnGet?.Invoke(element);
             return element;
         }
 
-        /// <summary>Keeps the object for a later Get; past maxSize kept objects it goes to actionOnDestroy instead.</summary>
+        /// <summary>Keeps the object for a later Get; past maxSize kept objects it goes to actionOnDestroy instead and is no longer counted.</summary>
         public void Release(T element)
         {
             if (_collectionCheck && element != null && _inactiveSet.Contains(element))
@@ -66,10 +72,6 @@ namespace UnityEngine.Pool
                 throw new InvalidOperationException("Trying to release an object that has already been released to the pool.");
             }
             _actionOnRelease?.Invoke(element);
-            if (_active > 0)
-            {
-                _active--;
-            }
             if (_inactive.Count < _maxSize)
             {
                 _inactive.Add(element);
@@ -81,6 +83,7 @@ namespace UnityEngine.Pool
             else
             {
                 _actionOnDestroy?.Invoke(element);
+                _countAll--;
             }
         }
     }
