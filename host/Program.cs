@@ -388,6 +388,14 @@ public sealed class Runner
                 : "none";
             s.AppendLine($"tutorial: image {image}, arrow {arrow}");
         }
+        foreach (var pedia in Live<NutopediaUI>().Where(n => OnScreen(n.gameObject)))
+        {
+            var image = pedia.entryImage.sprite != null ? pedia.entryImage.sprite.name : "none";
+            var chosen = pedia.previews.First(p => p.gameObject.activeInHierarchy && p.color == pedia.selected);
+            var (left, right, _, _) = Corners(Ui.Rect(chosen));
+            var screen = Corners(WorldScene.Canvas);
+            s.AppendLine($"nut-o-pedia: image {image}, selected {chosen.sprite.name} at x {F((left + right - screen.xMin - screen.xMax) * 0.5f, 0)}");
+        }
         foreach (var spinner in Live<SpinnerUI>().Where(sp => OnScreen(sp.gameObject)))
         {
             s.AppendLine($"spinner: {spinner.gameObject.name}");
@@ -434,11 +442,12 @@ public sealed class Runner
         }
     }
 
-    /// <summary>Where the slingshot, critters, nuts, obstacles and powerups are; what was drawn last frame.</summary>
+    /// <summary>Where the slingshot, critters (still when their animation is frozen), nuts, obstacles and powerups are; what was drawn last frame.</summary>
     private static void ShowWorld(StringBuilder s)
     {
         var actors = Live<Transform>().Where(t => IsActor(t.gameObject)).Select(t =>
-            $"{t.gameObject.name.Replace("(Clone)", "")} ({F(t.position.x, 1)}, {F(t.position.y, 1)})");
+            $"{t.gameObject.name.Replace("(Clone)", "")} ({F(t.position.x, 1)}, {F(t.position.y, 1)})"
+            + (t.GetComponent<Animator>()?.speed == 0.0f ? " still" : ""));
         s.AppendLine("world: " + List(actors));
         s.AppendLine("drawn:");
         var drawn = Graphics.DrawnLastFrame.Select(d =>

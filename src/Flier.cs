@@ -177,6 +177,10 @@ public class Flier : MonoBehaviour {
             return;
         }
 
+        // The wing beat is restored every frame in play, undoing the freeze applied while paused
+        // or time-stopped.
+        _animator.speed = _speedScale;
+
         if(_state == CritterState.Dying) {
             _timeout += Time.deltaTime;
 

@@ -181,9 +181,9 @@ public class NutopediaUI : MonoBehaviour
         }
 
         Vector2 pos = previewOffset;
-        // The frame offset is zero on the third preview (index 2) and moves by previewOffset.x for
-        // each step away from it.
-        pos.x *= _curSelection - 2;
+        // The frame offset is zero on the middle preview and moves by previewOffset.x for each step
+        // away from it.
+        pos.x *= _curSelection - (_curCount - 1) * 0.5f;
         previewFrame.anchoredPosition = pos;
 
         entryName.text = entry.name;

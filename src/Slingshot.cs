@@ -112,6 +112,15 @@ public class Slingshot : MonoBehaviour {
 			_nutNext = _nutGenerator.Generate();
 		}
 
+		// The nut held from the round before goes back to its pool, and the sling reloads the new
+		// current nut on the first running frame, as it does after Awake.
+		if (_activeNut != null) {
+			ReleaseNut(_activeNut);
+			_activeNut = null;
+		}
+		_state = SlingshotState.Recoiling;
+		_time = 0.0f;
+
 		_world.gameUI.UpdateNuts(_nutCurrent, _nutNext, false);
 	}
 
@@ -171,9 +180,9 @@ public class Slingshot : MonoBehaviour {
 		}
 
 		if (Touchscreen.current != null) {
-			// The touch phase ends when the finger lifts. Unlike the mouse and keyboard checks,
-			// this is a phase test, not a one-frame edge.
-			if (Touchscreen.current.primaryTouch.phase.value.IsEndedOrCanceled()) {
+			// Like the mouse and keyboard checks, this is a one-frame edge: the frame the finger
+			// lifts.
+			if (Touchscreen.current.primaryTouch.press.wasReleasedThisFrame) {
 				return true;
 			}
 		}

@@ -154,6 +154,7 @@ public class World : MonoBehaviour
         _score = 0;
         _time = 0;
 
+        int old = _lives;
         _lives = startingLives;
         _nuts = 0;
         _hits = 0;
@@ -181,6 +182,9 @@ public class World : MonoBehaviour
         if (type != WorldType.Menu)
         {
             powerups.Reset();
+            // Emptying the old count first brings the hearts back from a round with more lives
+            // than heart slots; then every heart is filled.
+            gameUI.UpdateLives(old, 0, false, false);
             gameUI.UpdateLives(0, _lives, false, false);
             gameUI.UpdateScore(_score, false);
 

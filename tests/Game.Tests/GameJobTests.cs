@@ -20,6 +20,8 @@ public class GameJobTests
         {
             var shows = Play.Shows(play.Run("wait 0.5\npress space\nwait 0.3\nshow\nrelease space\nwait 0.2\nshow\nwait 1.2\n"
                 + Shots(5) + "show\nwait 25\nshow\n", "Game"));
+            // A touch shot fires on the frame the finger lifts; a later key charge still draws.
+            var touched = Play.Shows(play.Run("wait 0.5\nhold touch 0.5\nwait 3\npress space\nwait 0.4\nshow\n", "Game"));
 
             Assert.Contains("Guide line (24 points) from (-12.0, 3.0)", shows[0]);
             Assert.DoesNotContain("Guide line", shows[1]);
@@ -27,6 +29,7 @@ public class GameJobTests
             Assert.Contains("Acorn (-10.7, 4.1)", shows[1]);
             Assert.Contains("ScoreText: \"1\"", shows[2]);
             Assert.Contains("hearts: [1.00 1.00 0.00]", shows[3]);
+            Assert.Contains("Guide line (24 points) from (-12.0, 3.0)", touched[0]);
         }
     }
 
@@ -60,7 +63,17 @@ public class GameJobTests
             Assert.Contains("icon MusicOff", shows[1]);
             Assert.Contains("open: none\nhearts: [1.00 1.00 1.00]\nnut queue: Pistachio (120), Pistachio (80)\n", shows[2]);
             Assert.Contains("nut queue: Acorn (120), Pistachio (80)\n", shows[3]);
+            // The sling holds the nut the HUD shows, not the one held before Restart.
+            Assert.Contains("Acorn (-12.0, 3.0)", shows[3]);
             Assert.StartsWith("Menu at", shows[4]);
+        }
+
+        using (var play = new Play())
+        {
+            // The crow beats its wings again after a pause, as the walkers do.
+            var resumed = Play.Shows(play.Run("wait 0.5\n" + Shots(29) + "click PauseButton\nwait 0.5\nshow\nclick ResumeButton\nwait 0.5\nshow\n", "Game"));
+            Assert.Contains("Crow (-16.3, 5.8) still", resumed[0]);
+            Assert.Contains("Crow (-15.0, 5.8),", resumed[1]);
         }
     }
 
@@ -158,7 +171,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void WorldUpdateLivesKeepsTheTutorialsLastLifeClampsAndEndsTheGameOnce()
+    public void WorldUpdateLivesKeepsTheTutorialsLastLifeClampsAndEndsTheGameOnceAndRestartRefills()
     {
         using (var play = new Play())
         {
@@ -185,6 +198,13 @@ public class GameJobTests
                 runner.Frames(1);
 
                 Assert.Contains("hearts: [] x9", runner.Show());
+                // Restart brings the three hearts back from the overflow icon.
+                world.Restart();
+                runner.Frames(1);
+                Assert.Contains("hearts: [1.00 1.00 1.00]\n", runner.Show());
+                world.UpdateLives(-1);
+                runner.Frames(60);
+                Assert.Contains("hearts: [1.00 1.00 0.00]\n", runner.Show());
             }
             finally
             {

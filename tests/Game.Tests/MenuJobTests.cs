@@ -164,6 +164,10 @@ public class MenuJobTests
             Assert.Contains("EntryName: \"Acorn\"", shows[2]);
             Assert.Contains("EntryName: \"Fox\"", shows[3]);
             Assert.Contains("EntryName: \"Clock\"", shows[4]);
+            // The selected preview sits at the strip's centre on every tab, whatever its length.
+            Assert.Contains("nut-o-pedia: image PistachioPicture, selected PistachioPreview at x 0\n", shows[1]);
+            Assert.Contains("nut-o-pedia: image FoxPicture, selected FoxPreview at x 0\n", shows[3]);
+            Assert.Contains("nut-o-pedia: image ClockPicture, selected ClockPreview at x 0\n", shows[4]);
         }
     }
 

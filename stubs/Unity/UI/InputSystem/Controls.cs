@@ -39,61 +39,16 @@ namespace UnityEngine.InputSystem.Controls
     {
     }
 
-    public class TouchPhaseControl
-    {
-        private readonly TouchControl _touch;
-
-        internal TouchPhaseControl(TouchControl touch)
-        {
-            _touch = touch;
-        }
-
-        public TouchPhase value => _touch.Phase;
-    }
-
-    /// <summary>
-    /// One finger: Began on the frame it touches, Stationary while held, Ended from the frame it
-    /// lifts until the next touch.
-    /// </summary>
+    /// <summary>One finger: its press is down while it touches, released on the frame it lifts.</summary>
     public class TouchControl
     {
-        private bool _down;
-        private bool _everDown;
-        private int _beganFrame = -1;
+        public ButtonControl press { get; } = new ButtonControl();
 
-        internal TouchControl()
-        {
-            phase = new TouchPhaseControl(this);
-        }
-
-        public TouchPhaseControl phase { get; }
-
-        public bool isInProgress => _down;
-
-        internal TouchPhase Phase
-        {
-            get
-            {
-                if (_down)
-                {
-                    return Time.frameCount <= _beganFrame ? TouchPhase.Began : TouchPhase.Stationary;
-                }
-                return _everDown ? TouchPhase.Ended : TouchPhase.None;
-            }
-        }
+        public bool isInProgress => press.isPressed;
 
         internal void Set(bool down)
         {
-            if (down == _down)
-            {
-                return;
-            }
-            _down = down;
-            _everDown = true;
-            if (down)
-            {
-                _beganFrame = InputFrames.Next;
-            }
+            press.Set(down);
         }
     }
 }

@@ -12,24 +12,6 @@ namespace UnityEngine.InputSystem
         Escape,
     }
 
-    public enum TouchPhase
-    {
-        None,
-        Began,
-        Moved,
-        Ended,
-        Canceled,
-        Stationary,
-    }
-
-    public static class TouchPhaseExtensions
-    {
-        public static bool IsEndedOrCanceled(this TouchPhase phase)
-        {
-            return phase == TouchPhase.Ended || phase == TouchPhase.Canceled;
-        }
-    }
-
     /// <summary>
     /// The frame a change made now belongs to: the host changes input between frames, and the frame
     /// loop counts Time.frameCount up at the start of each frame.
