@@ -112,14 +112,17 @@ public class Slingshot : MonoBehaviour {
 			_nutNext = _nutGenerator.Generate();
 		}
 
-		// The nut held from the round before goes back to its pool, and the sling reloads the new
-		// current nut on the first running frame, as it does after Awake.
+		// The nut held from the round before goes back to its pool, the guide is hidden and the
+		// sling rests, and the sling reloads the new current nut on the first running frame, as it
+		// does after Awake.
 		if (_activeNut != null) {
 			ReleaseNut(_activeNut);
 			_activeNut = null;
 		}
 		_state = SlingshotState.Recoiling;
 		_time = 0.0f;
+		guide.gameObject.SetActive(false);
+		animationBone.transform.localRotation = Quaternion.Euler(baseAngle, -90.0f, 0.0f);
 
 		_world.gameUI.UpdateNuts(_nutCurrent, _nutNext, false);
 	}

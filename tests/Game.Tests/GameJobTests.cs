@@ -56,7 +56,7 @@ public class GameJobTests
         {
             var shows = Play.Shows(play.Run("wait 0.5\nhold space 0.3\npress escape\nrelease escape\nwait 0.5\nshow\n"
                 + "click SoundButton\nclick MusicButton\nshow\nclick ResumeButton\nwait 0.5\nshow\n"
-                + "click PauseButton\nclick RestartButton\nwait 0.5\nshow\nclick PauseButton\nclick QuitButton\nwait 1.2\nshow\n", "Game"));
+                + "press space\nwait 0.3\npress escape\nrelease escape\nrelease space\nclick RestartButton\nwait 0.5\nshow\nclick PauseButton\nclick QuitButton\nwait 1.2\nshow\n", "Game"));
 
             Assert.Contains("open: PausePanel\nhearts: [1.00 1.00 1.00] (off screen)", shows[0]);
             Assert.Contains("icon SoundOff", shows[1]);
@@ -65,6 +65,8 @@ public class GameJobTests
             Assert.Contains("nut queue: Acorn (120), Pistachio (80)\n", shows[3]);
             // The sling holds the nut the HUD shows, not the one held before Restart.
             Assert.Contains("Acorn (-12.0, 3.0)", shows[3]);
+            // A draw paused into Restart leaves no aim guide in the new round.
+            Assert.DoesNotContain("Guide line", shows[3]);
             Assert.StartsWith("Menu at", shows[4]);
         }
 
