@@ -75,9 +75,10 @@ public class Backdrop : MonoBehaviour
         // vertexCount 100 with 3 layers gives 99 * 6 * 3 = 1782 indices.
         _hillIndices = new int[(vertexCount - 1) * 2 * 3 * theme.hillLayers];
 
-        // Trees are only set up when both bounds of treeCount are positive; a null _treeLayers
-        // switches tree generation and drawing off.
-        if (theme.treeCount.x > 0 && theme.treeCount.y > 0)
+        // Trees are set up whenever the upper bound of treeCount is positive, since a lower bound
+        // of zero still lets GenerateHills place trees; a null _treeLayers switches tree
+        // generation and drawing off.
+        if (theme.treeCount.y > 0)
         {
             _treeLayers = new TreeLayer[theme.treeCount.y];
         }
@@ -126,12 +127,21 @@ public class Backdrop : MonoBehaviour
 
         float place = theme.clutterBase;
         MeshInfo unique = null;
+        // Picks alternate in classification only when the meshes that are not unique have more
+        // than one; with a single one, the reroll below could never end.
+        int classification = -1;
+        bool mixed = false;
         // When several meshes are marked unique, the last one in the array is the one used.
         for (int i = 0; i < theme.clutterMeshes.Length; i++)
         {
             if (theme.clutterMeshes[i].unique)
             {
                 unique = theme.clutterMeshes[i]; // we will just be lazy about this...
+            }
+            else
+            {
+                mixed |= classification != -1 && theme.clutterMeshes[i].classification != classification;
+                classification = theme.clutterMeshes[i].classification;
             }
         }
         // Reallocates on equality too, since the fallback unique entry after the loop may write at
@@ -174,12 +184,12 @@ public class Backdrop : MonoBehaviour
                 {
                     selected = theme.clutterMeshes[UnityEngine.Random.Range(0, theme.clutterMeshes.Length)];
 
-                    // Rerolls until the mesh fits at this x, is not a second unique, and differs
-                    // in classification from the previous pick; if no mesh in the theme qualifies,
-                    // this never ends.
+                    // Rerolls until the mesh fits at this x, is not a second unique, and, where
+                    // classifications are mixed, differs in classification from the previous pick;
+                    // if no mesh in the theme qualifies, this never ends.
                     while (selected.minimum > xx ||
                            (spawnedUnique && selected.unique) ||
-                           (lastClassification != -1 && selected.classification == lastClassification))
+                           (mixed && lastClassification != -1 && selected.classification == lastClassification))
                     {
                         selected = theme.clutterMeshes[UnityEngine.Random.Range(0, theme.clutterMeshes.Length)];
                     }

@@ -34,12 +34,14 @@ public class ButtonUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     private Coroutine _coroutine;
     private Settings _settings;
     private bool _selected;
+    private bool _toggled;
 
     public void SetToggled(bool toggled)
     {
         // A toggled-on button is made non-interactable, so the pointer handlers leave its pressed
         // look untouched.
         _button.interactable = !toggled;
+        _toggled = toggled;
         if (toggled) {
             SetPressed();
         } else {
@@ -219,6 +221,8 @@ public class ButtonUI : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
         _selected = (EventSystem.current.currentSelectedGameObject == this.gameObject);
         if (_selected) {
             SetSelected();
+        } else if (_toggled && !_button.interactable) {
+            SetPressed();
         } else if (!_button.interactable) {
             SetDisabled(true);
         } else {

@@ -214,7 +214,9 @@ public class Critters : MonoBehaviour
     {
         ObjectPool<Critter> pool = CritterPrefabPool(index);
 
-        if (pool.CountActive >= poolSize)
+        // The prewarm releases poolSize critters the pool did not make, so its active count starts
+        // at minus poolSize and reaches 0 once poolSize critters of this type are alive.
+        if (pool.CountActive >= 0)
         {
             return null;
         }

@@ -229,16 +229,16 @@ public class GameUI : MonoBehaviour
   public void UpdateClock(bool visible, float progress)
   {
     clock.SetActive(visible);
-    // The tick sound starts and stops only when the clock's visibility changes. _clock is still
-    // tracked when sound is off, so turning sound on later does not start a tick for a clock that
-    // is already showing.
+    // The tick sound starts and stops only when the clock's visibility changes, and it stops even
+    // when sound was turned off meanwhile. _clock is still tracked when sound is off, so turning
+    // sound on later does not start a tick for a clock that is already showing.
     if (_settings.Sound != SoundLevel.None) {
       if (!_clock && visible) {
         clockAudio.Play();
       }
-      if (_clock && !visible) {
-        clockAudio.Stop();
-      }
+    }
+    if (_clock && !visible) {
+      clockAudio.Stop();
     }
     _clock = visible;
     if (visible) {

@@ -108,9 +108,9 @@ public class Grass : MonoBehaviour {
                 cluster_radius = Random.Range(theme.flowerClusterRadius.x, theme.flowerClusterRadius.y);
             }
 
-            // The quality scale can truncate a cluster to 0 members. The outer loop then simply
-            // draws another cluster.
-            cluster_size = (int)(cluster_size * clusterSizeScale[(int)quality]);
+            // The quality scale truncates the cluster size, but a cluster keeps at least one member,
+            // so a scale that truncates every cluster to 0 cannot keep the outer loop from ending.
+            cluster_size = Mathf.Max(1, (int)(cluster_size * clusterSizeScale[(int)quality]));
             cluster_radius *= clusterRadiusScale[(int)quality];
 
             if(type == FoliageType.Grass) {

@@ -33,8 +33,9 @@ public class Music : MonoBehaviour {
         } else {
             _active = true;
             _fade = 0;
-            // Restarting always fades in from silence over fade seconds.
-            SetVolumeScale(0);
+            // Restarting fades in from silence over fade seconds; with no fade time it starts at
+            // full volume, since Update's fade-in never runs.
+            SetVolumeScale(fade > 0 ? 0 : 1);
             sources[_current].time = _start;
             sources[_current].Play();
         }

@@ -96,8 +96,7 @@ public class Obstacles : MonoBehaviour
         var left = false;
         var right = false;
         for (var i = 1; i < sandwichWidth; i++) {
-            // The test uses "greater than 0", so cell 0 is never looked at as a left neighbour.
-            if (index - i > 0) {
+            if (index - i >= 0) {
                 left |= _sandwich[index - i] > 0;
             }
             if (index + i < _countResolution) {
@@ -128,14 +127,17 @@ public class Obstacles : MonoBehaviour
         if (index >= 0 && index < _countResolution && type == ObstacleType.Wall) {
             _sandwich[index] += 1;
         }
-        // If all 64 layers are full, layer 0 is overwritten, and the obstacle already there is no
-        // longer tracked.
+        // If all 64 layers are full, the obstacle in layer 0 is released to make room, so it can
+        // no longer release the new one.
         var layer = 0;
         for (var i = 0; i < _obstacles.Length; i++) {
             if (_obstacles[i].obstacle == null) {
                 layer = i;
                 break;
             }
+        }
+        if (_obstacles[layer].obstacle != null) {
+            ReleaseObstacle(layer);
         }
         var obstacle = _pools[t].Get();
         obstacle.Reset(x, definitions[t].depth, definitions[t].duration, layer);

@@ -130,9 +130,8 @@ public class World : MonoBehaviour
 
             color.a = Mathf.Lerp(0.0f, fadeAlpha, time / fadeTime);
             fade_image.color = color;
-            // The volume scale runs from fadeTime down to 0, so it starts at 1 only when fadeTime
-            // is 1 second; with fadeTime 2 it starts at 2.
-            music.SetVolumeScale(fadeTime - time);
+            // The volume scale runs from 1 down to 0 over fadeTime, whatever its length.
+            music.SetVolumeScale(1.0f - time / fadeTime);
 
             yield return null;
         }
@@ -568,6 +567,15 @@ public class World : MonoBehaviour
         if (pauseAction != null)
         {
             pauseAction.Enable();
+        }
+    }
+
+    void OnDestroy()
+    {
+        // Awake enabled the pause action; it is disabled with its owner, on a scene change too.
+        if (pauseAction != null)
+        {
+            pauseAction.Disable();
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -207,6 +208,45 @@ public class GameJobTests
                 world.UpdateLives(-1);
                 runner.Frames(60);
                 Assert.Contains("hearts: [1.00 1.00 0.00]\n", runner.Show());
+            }
+            finally
+            {
+                EngineLoop.Reset();
+            }
+        }
+    }
+
+    [Fact]
+    public void SceneryAndMusicTakeThemesAndSettingsAtTheirEdges()
+    {
+        using (new TempPrefs())
+        {
+            try
+            {
+                var runner = new Runner(TextWriter.Null, TextWriter.Null);
+                runner.Start("Game", 1);
+                var world = Runner.Live<World>().Single();
+                var theme = world.CurrentTheme;
+                // Trees from none up, one classification for all clutter but the landmark, foliage
+                // clusters that quality truncates to nothing, and music with no fade-in.
+                theme.treeCount = new Vector2Int(0, 10);
+                foreach (var info in theme.clutterMeshes.Where(m => !m.unique))
+                {
+                    info.classification = 0;
+                }
+                foreach (var foliage in Runner.Live<Grass>())
+                {
+                    foliage.clusterSizeScale = new[] { 0.01f, 0.01f, 0.01f, 0.01f };
+                }
+                var music = Runner.Live<Music>().Single();
+                music.fade = 0.0f;
+
+                Assert.True(Task.Run(() => world.SetTheme(theme.type)).Wait(TimeSpan.FromSeconds(20)));
+                music.Configure(false);
+                runner.Frames(1);
+                var show = runner.Show();
+                Assert.Contains("Trees mesh", show);
+                Assert.Contains("music: MusicSourceA playing at 0.0 s, volume 0.70", show);
             }
             finally
             {

@@ -231,6 +231,13 @@ public class RuleTests
             Assert.False(obstacles.CheckSandwich(7f));    // no wall near
             Assert.False(obstacles.CheckSandwich(10f));
             Assert.False(obstacles.CheckSandwich(-10.5f));
+
+            // With all 64 layers taken, a spawn first releases the obstacle in layer 0, the puddle at 0.
+            for (var i = 0; i < 57; i++)
+            {
+                obstacles.SpawnObstacle(ObstacleType.Puddle, 7f);
+            }
+            Assert.False(obstacles.CheckObstacle(ObstacleType.Puddle, -0.5f));
         }
         finally
         {
