@@ -135,9 +135,8 @@ public class Nut : MonoBehaviour
         // through a thin target between two steps.
         var vector = _position[0] - transform.position;
         var distance = vector.magnitude;
-        // Despite its name, this is true while the nut is falling, because gravity is expected to
-        // be negative.
-        var upward = _velocity[0].y < 0;
+        // Gravity is expected to be negative, so a negative y velocity means the nut is falling.
+        var falling = _velocity[0].y < 0;
         // If the nut has not moved, distance is zero and the direction divides by zero.
         var hits = Physics.RaycastNonAlloc(transform.position, vector / distance, _hitResults, distance + nutRadius);
         if (hits > 0) {
@@ -151,7 +150,7 @@ public class Nut : MonoBehaviour
                 var jumper = gameObject.GetComponent<Jumper>();
                 var powerup = gameObject.GetComponent<Powerup>();
                 if (critter || flier || jumper || powerup) {
-                    if (collision & upward) {
+                    if (collision & falling) {
                         _angular[0] *= loss;
                         _velocity[0].x *= loss;
                         _velocity[0].y = -_velocity[0].y * loss;
@@ -189,7 +188,7 @@ public class Nut : MonoBehaviour
                 }
             }
         }
-        else if (upward && _position[0].y <= baseline) {
+        else if (falling && _position[0].y <= baseline) {
             _angular[0] *= loss;
             _velocity[0].x *= loss;
             _velocity[0].y = -_velocity[0].y * loss;
