@@ -349,7 +349,7 @@ public class Backdrop : MonoBehaviour
 
             Vector3 range = Vector3.zero;
             // Layer depth grows with h, so later layers sit farther back.
-            range.z = (float)depthScale * (h + 1);
+            range.z = depthScale * (h + 1);
             Color c = theme.hillGradient.Evaluate(shade);
 
             for (int x = 0; x < vertexCount; x++)

@@ -19,7 +19,7 @@ public class Guide : MonoBehaviour {
     /// </summary>
     public void SetPositions(float x0, float y0, float vx0, float vy0) {
         for(int i = 0; i < resolution; ++i) {
-            float t = (float)i * time;
+            float t = i * time;
             _positions[i].x = x0 + vx0 * t;
             _positions[i].y = y0 + vy0 * t + 0.5f * gravity * t * t;
             _positions[i].z = depth;
