@@ -347,19 +347,19 @@ public class Backdrop : MonoBehaviour
             // above 1 on the gradient.
             shade = UnityEngine.Random.Range(shade + 0.25f, shade + 0.5f);
 
-            Vector3 range = Vector3.zero;
+            Vector3 point = Vector3.zero;
             // Layer depth grows with h, so later layers sit farther back.
-            range.z = depthScale * (h + 1);
+            point.z = depthScale * (h + 1);
             Color c = theme.hillGradient.Evaluate(shade);
 
             for (int x = 0; x < vertexCount; x++)
             {
-                range.x = x - center;
+                point.x = x - center;
                 // A cosine ridge: mA is amplitude, mB frequency, mD phase, mE a linear slope on
                 // the amplitude, mC the base height.
-                range.y = (mA * Mathf.Cos((range.x - mD) * mB) * (1.0f + mE * range.x)) + mC;
+                point.y = (mA * Mathf.Cos((point.x - mD) * mB) * (1.0f + mE * point.x)) + mC;
 
-                _hillVertices[index] = range;
+                _hillVertices[index] = point;
                 _hillNormals[index] = Vector3.back;
                 _hillColors[index] = c;
 
@@ -381,8 +381,8 @@ public class Backdrop : MonoBehaviour
                     _treeLayers[treeLayer].scale = UnityEngine.Random.Range(theme.treeScale.x, theme.treeScale.y);
                     _treeLayers[treeLayer].scale += (h * treeScaleLayer); // Scalar const
 
-                    _treeLayers[treeLayer].position.x = range.x;
-                    _treeLayers[treeLayer].position.y = range.y + UnityEngine.Random.Range(treeOffset.x, treeOffset.y);
+                    _treeLayers[treeLayer].position.x = point.x;
+                    _treeLayers[treeLayer].position.y = point.y + UnityEngine.Random.Range(treeOffset.x, treeOffset.y);
                     if (_treeLayers[treeLayer].position.y > treeOffsetMax)
                     {
                         _treeLayers[treeLayer].position.y = treeOffsetMax;
@@ -390,13 +390,13 @@ public class Backdrop : MonoBehaviour
                     _treeLayers[treeLayer].position.y += (h * treeOffsetLayer); // Scalar Const
 
                     // A tree base is never placed above the ridge point it stands on.
-                    if (_treeLayers[treeLayer].position.y > range.y)
+                    if (_treeLayers[treeLayer].position.y > point.y)
                     {
-                        _treeLayers[treeLayer].position.y = range.y;
+                        _treeLayers[treeLayer].position.y = point.y;
                     }
 
                     // Sits one unit behind its hill layer.
-                    _treeLayers[treeLayer].position.z = range.z + 1.0f;
+                    _treeLayers[treeLayer].position.z = point.z + 1.0f;
 
                     _treeLayers[treeLayer].valid = true;
                     treeLayer++;
@@ -407,10 +407,10 @@ public class Backdrop : MonoBehaviour
 
             for (int x = 0; x < vertexCount; x++)
             {
-                range.x = x - center;
-                range.y = minimumHeight;
+                point.x = x - center;
+                point.y = minimumHeight;
 
-                _hillVertices[index] = range;
+                _hillVertices[index] = point;
                 _hillNormals[index] = Vector3.back;
                 _hillColors[index] = c;
 

@@ -196,11 +196,11 @@ public class GameUI : MonoBehaviour
   {
     // Whole minutes and whole seconds. For example, 125.7 s shows as 02:05. D2 is a minimum width,
     // so 100 minutes or more shows three digits.
-    int tt = (int)(time / 60.0);
-    int ss = (int)(time - (60 * tt));
+    int minutes = (int)(time / 60.0);
+    int seconds = (int)(time - (60 * minutes));
     overScoreText.text = string.Format("{0}", score);
     overNutText.text = string.Format("{0}", nuts);
-    overTimeText.text = string.Format("{0:D2}:{1:D2}", tt, ss);
+    overTimeText.text = string.Format("{0:D2}:{1:D2}", minutes, seconds);
     // This index is kept for the local high-score page. Awake sets it to -1 until stats are given.
     _scoreIndex = score_index;
   }
@@ -384,7 +384,7 @@ public class GameUI : MonoBehaviour
   /// </summary>
   private IEnumerator ShowComponentDisplay(GameUIComponent component, float speed)
   {
-    Vector2 transform = Vector2.zero;
+    Vector2 position = Vector2.zero;
     while (true) {
       bool remain = false;
       if (component == GameUIComponent.All) {
@@ -397,9 +397,9 @@ public class GameUI : MonoBehaviour
           } else {
             _componentPositions[ii] = componentRange.y;
           }
-          transform.x = components[ii].anchoredPosition.x;
-          transform.y = _componentPositions[ii];
-          components[ii].anchoredPosition = transform;
+          position.x = components[ii].anchoredPosition.x;
+          position.y = _componentPositions[ii];
+          components[ii].anchoredPosition = position;
         }
       } else {
         // A single part is chosen by the enum's integer value, so GameUIComponent values other
@@ -411,9 +411,9 @@ public class GameUI : MonoBehaviour
         } else {
           _componentPositions[ii] = componentRange.y;
         }
-        transform.x = components[ii].anchoredPosition.x;
-        transform.y = _componentPositions[ii];
-        components[ii].anchoredPosition = transform;
+        position.x = components[ii].anchoredPosition.x;
+        position.y = _componentPositions[ii];
+        components[ii].anchoredPosition = position;
       }
 
       if (!remain) {
@@ -426,7 +426,7 @@ public class GameUI : MonoBehaviour
 
   private IEnumerator HideComponentDisplay(GameUIComponent component, float speed)
   {
-    Vector2 transform = Vector2.zero;
+    Vector2 position = Vector2.zero;
     while (true) {
       bool remain = false;
       if (component == GameUIComponent.All) {
@@ -437,9 +437,9 @@ public class GameUI : MonoBehaviour
           } else {
             _componentPositions[ii] = componentRange.x;
           }
-          transform.x = components[ii].anchoredPosition.x;
-          transform.y = _componentPositions[ii];
-          components[ii].anchoredPosition = transform;
+          position.x = components[ii].anchoredPosition.x;
+          position.y = _componentPositions[ii];
+          components[ii].anchoredPosition = position;
         }
       } else {
         int ii = (int)component;
@@ -449,9 +449,9 @@ public class GameUI : MonoBehaviour
         } else {
           _componentPositions[ii] = componentRange.x;
         }
-        transform.x = components[ii].anchoredPosition.x;
-        transform.y = _componentPositions[ii];
-        components[ii].anchoredPosition = transform;
+        position.x = components[ii].anchoredPosition.x;
+        position.y = _componentPositions[ii];
+        components[ii].anchoredPosition = position;
       }
 
       if (!remain) {

@@ -119,8 +119,8 @@ public class Obstacles : MonoBehaviour
         // The obstacle marks cells from its origin plus thickness.x up to its origin plus
         // thickness.y; any cells outside the grid are skipped.
         for (var i = definitions[t].thickness.x; i <= definitions[t].thickness.y; i++) {
-            var index2 = index + i;
-            if (index2 >= 0 && index2 < _countResolution) {
+            var cell = index + i;
+            if (cell >= 0 && cell < _countResolution) {
                 _counts[t, index + i] += 1;
             }
         }
