@@ -31,11 +31,10 @@ public class Obstacles : MonoBehaviour
         // The world spans from minus size to plus size, and each unit holds two cells. For
         // example, size 5 gives 20 cells, and x = 0 maps to cell 10.
         _countResolution = world.size * 4;
-        // The first dimension is the obstacle type, so the code expects exactly two obstacle
-        // types.
-        _counts = new int[2, _countResolution];
+        // The first dimension is the obstacle type.
+        _counts = new int[(int)ObstacleType.Count, _countResolution];
         _sandwich = new int[_countResolution];
-        for (var i = 0; i < 2; i++) {
+        for (var i = 0; i < (int)ObstacleType.Count; i++) {
             for (var j = 0; j < _countResolution; j++) {
                 _counts[i, j] = 0;
             }
@@ -43,7 +42,7 @@ public class Obstacles : MonoBehaviour
         for (var i = 0; i < _countResolution; i++) {
             _sandwich[i] = 0;
         }
-        _pools = new ObjectPool<Obstacle>[2];
+        _pools = new ObjectPool<Obstacle>[(int)ObstacleType.Count];
         for (var i = 0; i < _pools.Length; i++) {
             _pools[i] = CreatePool(i);
         }
@@ -61,7 +60,7 @@ public class Obstacles : MonoBehaviour
                 _obstacles[i].obstacle = null;
             }
         }
-        for (var i = 0; i < 2; i++) {
+        for (var i = 0; i < (int)ObstacleType.Count; i++) {
             for (var j = 0; j < _countResolution; j++) {
                 _counts[i, j] = 0;
             }
