@@ -6,8 +6,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 12 to 19 of the plan, played through the start as a person plays them, then the rules of
-/// World.UpdateLives, ScoreUI's global pages and Settings' info popup.
+/// The game's and the tutorial's jobs, played through the start as a person plays them, then the
+/// rules of World.UpdateLives, ScoreUI's global pages and Settings' info popup.
 /// </summary>
 public class GameJobTests
 {
@@ -15,7 +15,7 @@ public class GameJobTests
     private const string ToGlobalPage = "click NextPageButton\nclick NextPageButton\nwait 0.5\nshow\n";
 
     [Fact]
-    public void Job12GameRound()
+    public void GameRound()
     {
         using (var play = new Play())
         {
@@ -35,7 +35,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void Job13NutEffectsAndPowerups()
+    public void NutEffectsAndPowerups()
     {
         using (var play = new Play())
         {
@@ -51,7 +51,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void Job14PauseResumeRestartAndQuit()
+    public void PauseResumeRestartAndQuit()
     {
         using (var play = new Play())
         {
@@ -81,7 +81,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void Job15GameOverShowsKeepsAndPostsTheScore()
+    public void GameOverShowsKeepsAndPostsTheScore()
     {
         using (var server = new ScoreServer())
         using (var play = new Play { Server = server.Url })
@@ -102,7 +102,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void Job16AchievementsTrackedAndKept()
+    public void AchievementsTrackedAndKept()
     {
         using (var play = new Play())
         {
@@ -119,7 +119,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void Job17TutorialStepsToTheEndAndIsMarkedSeen()
+    public void TutorialStepsToTheEndAndIsMarkedSeen()
     {
         using (var play = new Play())
         {
@@ -142,7 +142,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void Job18SceneryByTheme()
+    public void SceneryByTheme()
     {
         using (var play = new Play())
         {
@@ -157,7 +157,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void Job19Music()
+    public void Music()
     {
         using (var play = new Play())
         {

@@ -3,7 +3,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// Jobs 1 to 11 of the plan, the menu's, played through the start as a person plays them.
+/// The menu's jobs, played through the start as a person plays them.
 /// </summary>
 public class MenuJobTests
 {
@@ -11,7 +11,7 @@ public class MenuJobTests
     private const string OpenGlobal = "click ProgressButton\nclick GlobalTab\nwait 0.5\nshow\n";
 
     [Fact]
-    public void Job01MenuStart()
+    public void MenuStart()
     {
         using (var play = new Play())
         using (var older = new Play())
@@ -29,7 +29,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job02NameAndSharingAnswers()
+    public void NameAndSharingAnswers()
     {
         using (var play = new Play())
         using (var older = new Play())
@@ -50,7 +50,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job03PlayLoadsTutorialThenGame()
+    public void PlayLoadsTutorialThenGame()
     {
         using (var play = new Play())
         {
@@ -66,7 +66,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job04SettingsPage()
+    public void SettingsPage()
     {
         using (var play = new Play())
         {
@@ -85,7 +85,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job05SharingOffOpensTheResetPopup()
+    public void SharingOffOpensTheResetPopup()
     {
         using (var server = new ScoreServer())
         using (var play = new Play { Server = server.Url })
@@ -105,7 +105,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job06ProgressPage()
+    public void ProgressPage()
     {
         using (var play = new Play())
         {
@@ -126,7 +126,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job07GlobalScores()
+    public void GlobalScores()
     {
         using (var server = new ScoreServer())
         using (var play = new Play { Server = server.Url })
@@ -152,7 +152,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job08Nutopedia()
+    public void Nutopedia()
     {
         using (var play = new Play())
         {
@@ -172,7 +172,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job09CreditsLinksBackAndQuit()
+    public void CreditsLinksBackAndQuit()
     {
         using (var play = new Play())
         {
@@ -191,7 +191,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job10LayoutFollowsTheScreen()
+    public void LayoutFollowsTheScreen()
     {
         using (var play = new Play())
         {
@@ -209,7 +209,7 @@ public class MenuJobTests
     }
 
     [Fact]
-    public void Job11ButtonsAnswerPointerAndSelection()
+    public void ButtonsAnswerPointerAndSelection()
     {
         using (var play = new Play())
         {
